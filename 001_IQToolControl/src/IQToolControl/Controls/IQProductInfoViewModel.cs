@@ -1,0 +1,11 @@
+using com.galnoria.jaltelix.IoLinkMasters.Model;
+
+namespace IQToolControl.Controls
+{
+    /// <summary>
+    /// Serves as IQProductInfoControl's DataContext; it has no members to bind to.
+    /// </summary>
+    public class IQProductInfoViewModel
+    {
+    }
+}

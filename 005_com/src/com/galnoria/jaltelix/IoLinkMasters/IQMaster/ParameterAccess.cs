@@ -1,0 +1,13 @@
+namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
+{
+    /// <summary>
+    /// ReadWrite's value 3 equals ReadOnly | WriteOnly.
+    /// </summary>
+    public enum ParameterAccess
+    {
+        Undefined = 0,
+        ReadOnly = 1,
+        WriteOnly = 2,
+        ReadWrite = 3
+    }
+}
