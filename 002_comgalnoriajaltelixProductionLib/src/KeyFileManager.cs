@@ -23,11 +23,11 @@ namespace com.galnoria.jaltelix.ProductionLib
             // Moving or renaming a key file breaks this lookup.
             string resourceName = typeof(KeyFileManager).Namespace;
 
-            if (gadgetID == IQGadgetID.IQ_INTERFACE)
+            if (gadgetID == IQGadgetID.IQinterface)
             {
                 resourceName += ".Resources.key_iqinterface.txt";
             }
-            else if (gadgetID == IQGadgetID.IQ_LINK)
+            else if (gadgetID == IQGadgetID.IQLink)
             {
                 resourceName += ".Resources.key_iqlink.txt";
             }

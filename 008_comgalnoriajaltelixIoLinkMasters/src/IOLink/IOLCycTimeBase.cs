@@ -7,7 +7,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IOLink
     /// The converter shows each member by its Description text, so ms04 appears as "0,4 ms". Keep
     /// the Description strings in step with the member names.
     /// </summary>
-    [TypeConverter(typeof(EnumToStringUsingDescription))]
+    [TypeConverter(typeof(EnumDescriptionTypeConverter))]
     public enum IOLCycTimeBase
     {
         /// <summary>

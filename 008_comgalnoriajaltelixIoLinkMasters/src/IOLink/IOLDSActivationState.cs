@@ -19,5 +19,8 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IOLink
         /// CLEAR
         /// </summary>
         Cleared = 2,
+        Active = Enabled,
+        Inactive = Disabled,
+        Clear = Cleared
     }
 }

@@ -12,8 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
 using com.galnoria.jaltelix.Utils;
-using com.galnoria.jaltelix.Utils.Tokenizer;
-using com.galnoria.jaltelix.Utils.Extensibility;
 
 namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
 {

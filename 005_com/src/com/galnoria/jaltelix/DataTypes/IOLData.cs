@@ -128,7 +128,7 @@ namespace com.galnoria.jaltelix.DataTypes
                         result.Add((byte)Data);
                         break;
                     case IOLDataType.int8:
-                        result.Add((byte)Data);
+                        result.Add((byte)(sbyte)Data);
                         break;
                     case IOLDataType.uint16:
                         // Reversal gives big-endian order on a little-endian host. Example: 0x1234
@@ -374,6 +374,7 @@ namespace com.galnoria.jaltelix.DataTypes
             switch (type)
             {
                 case IOLDataType.hexar:
+                case IOLDataType.arr:
                 case IOLDataType.hex:
                 case IOLDataType.str:
                 case IOLDataType.bin:

@@ -181,13 +181,13 @@ namespace com.galnoria.jaltelix.DataTypes
 
         /// <summary>
         /// Write byte values of the <see cref="IQVersion"/> in the list.
-        /// For example: Version 1.2.3.4 will cause to write the following byte list: 02 03 04.
+        /// For example: Version 1.2.3.4 will cause to write the following byte list: 01 02 03 04.
         /// </summary>
         /// <returns>List with byte values.</returns>
         public List<byte> ToList()
         {
-            var ret = new List<byte>();
             // Casting to byte keeps the low 8 bits, so an element of 300 is written as 44.
+            var ret = new List<byte> { (byte)Major };
             if (_versionDataSize > 1)
                 ret.Add((byte)Minor);
             if (_versionDataSize > 2)

@@ -118,7 +118,7 @@ namespace com.galnoria.jaltelix.Core.Communication
             // The order of the checks matters: ActiveGadget is read only after IsGadgetConnected
             // is true.
             return IsGadgetConnected
-                && ActiveGadget.OperatingMode == IQGadgetOperatingMode.Master
+                && ActiveGadget.OperatingMode == IQGadgetOperatingMode.IOLMaster
                 && !(ActiveGadget.MasterIOL.PortState == mode);
         }
 

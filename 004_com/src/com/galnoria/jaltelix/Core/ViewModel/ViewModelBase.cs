@@ -104,7 +104,7 @@ namespace com.galnoria.jaltelix.Core.ViewModel
         /// </summary>
         public bool IsConnectedAsMaster
         {
-            get { return _connectedMode == IQGadgetOperatingMode.Master; }
+            get { return _connectedMode == IQGadgetOperatingMode.IOLMaster; }
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace com.galnoria.jaltelix.Core.ViewModel
         /// </summary>
         public bool IsConnectedAsMonitor
         {
-            get { return _connectedMode == IQGadgetOperatingMode.Monitor; }
+            get { return _connectedMode == IQGadgetOperatingMode.IOLMonitor; }
         }
 
         /// <summary>

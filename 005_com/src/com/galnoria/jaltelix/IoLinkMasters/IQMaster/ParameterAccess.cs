@@ -8,6 +8,10 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
         Undefined = 0,
         ReadOnly = 1,
         WriteOnly = 2,
-        ReadWrite = 3
+        ReadWrite = 3,
+        None = Undefined,
+        Primary = ReadOnly,
+        Secondary = WriteOnly,
+        Exchange = ReadWrite
     }
 }
