@@ -1,6 +1,6 @@
 using com.galnoria.jaltelix.IoLink.Model;
 using com.galnoria.jaltelix.Core;
-using com.galnoria.jaltelix.Core.Initializator;
+using static com.galnoria.jaltelix.Core.Initializator;
 
 namespace com.galnoria.jaltelix.IoLink.Parser
 {
@@ -276,10 +276,10 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             // A non-negative OD length in the configuration is taken as fixed beforehand; if it
             // disagrees, the error is logged and neither the length nor the type is stored.
             if (SystemConfig.MonitorParserConfiguration.ODLengthPreoper >= 0
-                && SystemConfig.MonitorParserConfiguration.ODLengthPreoper != odLength)
+                && (int)SystemConfig.MonitorParserConfiguration.ODLengthPreoper != odLength)
             {
                 withError.Errors.Add("Defined before on-requert data length for Preoperate " +
-                    SystemConfig.MonitorParserConfiguration.ODLengthPreoper +
+                    (int)SystemConfig.MonitorParserConfiguration.ODLengthPreoper +
                     " differs from one, obtained from direct page: " + odLength);
                 return;
             }
@@ -351,9 +351,9 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             }
 
             if (SystemConfig.MonitorParserConfiguration.ODLengthOper >= 0
-                && SystemConfig.MonitorParserConfiguration.ODLengthOper != odLength)
+                && (int)SystemConfig.MonitorParserConfiguration.ODLengthOper != odLength)
             {
-                withError.Errors.Add("Defined before on-requert data length for Operate " + SystemConfig.MonitorParserConfiguration.ODLengthOper +
+                withError.Errors.Add("Defined before on-requert data length for Operate " + (int)SystemConfig.MonitorParserConfiguration.ODLengthOper +
                     " differs from one, obtained from direct page: " + odLength);
                 return;
             }

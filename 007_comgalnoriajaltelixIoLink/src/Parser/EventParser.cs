@@ -1,6 +1,6 @@
 using com.galnoria.jaltelix.IoLink.Model;
 using com.galnoria.jaltelix.Core;
-using com.galnoria.jaltelix.Core.Initializator;
+using static com.galnoria.jaltelix.Core.Initializator;
 
 namespace com.galnoria.jaltelix.IoLink.Parser
 {

@@ -31,11 +31,11 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 
         /// <summary>
         /// The first pass needs no frame layout and decodes header bits and checksums. A mode of
-        /// NONE keeps the message's own mode.
+        /// Unknown keeps the message's own mode.
         /// </summary>
         public bool PreParse(TraceMessage message, TraceModeParameters modePars)
         {
-            if (modePars.Name != IOLinkMode.NONE)
+            if (modePars.Name != IOLinkMode.Unknown)
                 message.mode = modePars.Name;
             ParseAndCheckMasterMessage(message);
             ParseAndCheckDeviceMessage(message);
@@ -162,13 +162,13 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                     // A positive configured override replaces the mode's OD length. For PD
                     // lengths, 0 is a valid override.
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthPreoper > 0)
-                        ODLength = com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthPreoper;
+                        ODLength = (int)com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthPreoper;
                     PDOutLength = 0;
                     PDInLength = 0;
                     break;
                 case IOLinkMode.Operate:
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthOper > 0)
-                        ODLength = com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthOper;
+                        ODLength = (int)com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthOper;
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDInLength >= 0)
                         PDInLength = com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDInLength;
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDOutLength >= 0)
@@ -262,9 +262,9 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             {
                 case MessageChannel.PAGE:
                     if (message.addressCtrl == 0x00)
-                        message.type = (message.dir == MessageDirection.Read ? MesType.ProcessDataInWrite : MesType.ProcessDataOutWrite);
+                        message.type = (message.dir == MessageDirection.Read ? MesType.ParRead : MesType.CMD);
                     else
-                        message.type = (message.dir == MessageDirection.Read ? MesType.ProcessDataInWrite : MesType.ProcessDataOutWriteIsolated);
+                        message.type = (message.dir == MessageDirection.Read ? MesType.ParRead : MesType.ParWrite);
                     break;
 
                     case MessageChannel.ISDU:
@@ -295,12 +295,12 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                         message.type = MesType.ISDUCtrlReserved;
                     break;
                 case MessageChannel.PD:
-                    message.type = (message.dir == MessageDirection.Read ? MesType.ProcessDataInRead : MesType.ProcessDataOutRead);
+                    message.type = (message.dir == MessageDirection.Read ? MesType.PDInRead : MesType.PDOutWrite);
                     break;
 
                 case MessageChannel.EVENT:
                     if (message.addressCtrl == 0x00)
-                        message.type = (message.dir == MessageDirection.Read ? MesType.DiagnosisReadBuffer : MesType.EventWriteBuffer);
+                        message.type = (message.dir == MessageDirection.Read ? MesType.EventReadStatus : MesType.EventResetStatus);
                     else
                     if (message.dir == MessageDirection.Read)
                         message.type = MesType.EventReadBuffer;
