@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Globalization;
 using System.Xml.Serialization;
 using com.galnoria.jaltelix.Utils;
 
@@ -20,9 +19,8 @@ namespace com.galnoria.jaltelix.IoLink.Model
 		{
 			// Always two lowercase digits, e.g. 5 becomes "0x05".
 			get { return $"0x{qualifier:x2}"; }
-			// HexNumber does not accept a "0x" prefix, so reading back a value written by the
-			// getter throws a FormatException.
-			set { qualifier = byte.Parse(value, NumberStyles.HexNumber); }
+			// Convert.ToByte with base 16 accepts the "0x" prefix written by the getter.
+			set { qualifier = Convert.ToByte(value, 16); }
 		}
 
 		[XmlAttribute]
@@ -44,9 +42,7 @@ namespace com.galnoria.jaltelix.IoLink.Model
 		public string Code
 		{
 			get { return $"0x{code:x4}"; }
-			// Same parse rule as Qualifier: the "0x" prefix written by the getter is not accepted
-			// by int.Parse with HexNumber.
-			set { code = int.Parse(value, NumberStyles.HexNumber); }
+			set { code = Convert.ToInt32(value, 16); }
 		}
 	}
 

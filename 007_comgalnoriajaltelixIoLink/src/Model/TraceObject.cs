@@ -27,10 +27,11 @@ namespace com.galnoria.jaltelix.IoLink.Model
 		private ISet<string> errors = new HashSet<string>();
 
 		[XmlArrayItem("Error")]
-		public List<string> ErrorList
+		public string[] ErrorList
 		{
-			// Null when there are no errors, so the element is left out of the XML.
-			get { return IsError ? new List<string>(Errors) : null; }
+			// Null when there are no errors, so the element is left out of the XML. An array, not
+			// a list, so that loading hands the read items to the setter.
+			get { return IsError ? new List<string>(Errors).ToArray() : null; }
 			// A null value keeps the current set; duplicate texts collapse into one.
 			set { if (value != null) Errors = new HashSet<string>(value); }
 		}

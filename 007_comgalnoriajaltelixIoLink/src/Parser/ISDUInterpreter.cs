@@ -204,9 +204,9 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             switch ((DS_Subindex)isdu.subIndex)
             {
                 case DS_Subindex.DSCommand:
-                    // The command is taken from request byte 1, and the state below from response
-                    // byte 1; both arrays must have at least two bytes.
-                    interpr = "Data Storage Command: " + DS_CommandsNames[(DS_Command)isdu.ReqBytes[1]];
+                    // The command is the first data byte of the request, and the state below is
+                    // taken from response byte 1.
+                    interpr = "Data Storage Command: " + DS_CommandsNames[(DS_Command)isdu.data[0]];
                     break;
 
                 case DS_Subindex.StateProperty:

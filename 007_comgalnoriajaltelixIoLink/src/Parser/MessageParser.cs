@@ -142,14 +142,14 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             if (modePars.ODLength == -1 || modePars.PDInLength == -1 || modePars.PDOutLength == -1)
                 return false;
 
-            // Page-channel cycles carry no OD. In interleave mode a cycle carries PD only on the
-            // page channel and only in its own direction.
-            int ODLength = message.ch == MessageChannel.PAGE ? 0 : modePars.ODLength;
+            // Process-channel (interleave) cycles carry no OD. In interleave mode a cycle carries
+            // PD only on the process channel and only in its own direction.
+            int ODLength = message.ch == MessageChannel.PD ? 0 : modePars.ODLength;
             int PDOutLength = modePars.IsInterleave &&
-                              !(message.ch == MessageChannel.PAGE && message.dir == MessageDirection.Write) ? 0 :
+                              !(message.ch == MessageChannel.PD && message.dir == MessageDirection.Write) ? 0 :
                               modePars.PDOutLength;
             int PDInLength = modePars.IsInterleave &&
-                             !(message.ch == MessageChannel.PAGE && message.dir == MessageDirection.Read) ? 0 :
+                             !(message.ch == MessageChannel.PD && message.dir == MessageDirection.Read) ? 0 :
                              modePars.PDInLength;
 
             switch (modePars.Name)
@@ -211,7 +211,7 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         {
             List<byte> m = message.MasterMessage.DataBytes;
             List<byte> d = message.DeviceMessage.DataBytes;
-            if (modePars.IsInterleave && message.ch != MessageChannel.PAGE)
+            if (modePars.IsInterleave && message.ch != MessageChannel.PD)
                 return;
 
             if (!modePars.IsInterleave || message.dir == MessageDirection.Write)
@@ -239,7 +239,7 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         {
             List<byte> m = message.MasterMessage.DataBytes;
             List<byte> d = message.DeviceMessage.DataBytes;
-            if (message.ch == MessageChannel.PAGE)
+            if (message.ch == MessageChannel.PD)
                 return;
             if (message.dir == MessageDirection.Write)
             {

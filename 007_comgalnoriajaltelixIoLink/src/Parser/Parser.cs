@@ -407,10 +407,11 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                         {
                             mesPair = new TraceMessage();
                             // The state stays DeviceMessage here, so the new master frame becomes
-                            // the pending one.
+                            // the pending one. At the end of the trace the pending frame is the
+                            // newest one; otherwise it is the one before the new master frame.
                             if (endOfTrace || rawMes.Direction == RawMessageDirection.Master || previousMessage == null)
                             {
-                                mesPair.MasterMessage = rawMes;
+                                mesPair.MasterMessage = endOfTrace || previousMessage == null ? rawMes : previousMessage;
                                 mesPair.Errors.Add("No device response message");
                             }
                             else

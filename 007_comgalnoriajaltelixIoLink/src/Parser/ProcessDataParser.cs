@@ -27,7 +27,7 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             bool dirChanged = prevMessage != null && (prevMessage.dir != message.dir);
 
             // Additional logic for interleave PD
-            if (message.dir == MessageDirection.Read)
+            if (message.dir == MessageDirection.Write)
             {
                 if (dirChanged && dirPage.PDInLenOper > 0)
                 {
@@ -44,11 +44,10 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                         if (pdOutBuf.Count == 0) pdOutBuf = new List<byte>(new byte[dirPage.PDOutLenOper]);
                         if (message.addressCtrl >= dirPage.PDOutLenOper)
                         {
-                            prevMessage.Errors.Add("PD Out address in interleave mode is out of range (check PD Out length)");
+                            message.Errors.Add("PD Out address in interleave mode is out of range (check PD Out length)");
                         }
-                        // The range error is only recorded; the index below still throws when
-                        // addressCtrl is past the buffer length.
-                        pdOutBuf[message.addressCtrl] = message.PDOut[0];
+                        else
+                            pdOutBuf[message.addressCtrl] = message.PDOut[0];
                         // The second byte is dropped when the image has an odd length and this is
                         // its last slot.
                         if (message.addressCtrl + 1 < dirPage.PDOutLenOper)
@@ -59,7 +58,7 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                 }
 
             }
-            else // Direction = write
+            else // Direction = read
             {
                 if (dirChanged && dirPage.PDOutLenOper > 0)
                 {
@@ -74,9 +73,10 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                         if (pdInBuf.Count == 0) pdInBuf = new List<byte>(new byte[dirPage.PDInLenOper]);
                         if (message.addressCtrl >= dirPage.PDInLenOper)
                         {
-                            prevMessage.Errors.Add("PD In address in interleave mode is out of range (check PD In length)");
+                            message.Errors.Add("PD In address in interleave mode is out of range (check PD In length)");
                         }
-                        pdInBuf[message.addressCtrl] = message.PDIn[0];
+                        else
+                            pdInBuf[message.addressCtrl] = message.PDIn[0];
                         if (message.addressCtrl + 1 < dirPage.PDInLenOper)
                         {
                             pdInBuf[(message.addressCtrl + 1)] = message.PDIn[1];
