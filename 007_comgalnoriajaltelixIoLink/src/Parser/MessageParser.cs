@@ -31,11 +31,11 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 
         /// <summary>
         /// The first pass needs no frame layout and decodes header bits and checksums. A mode of
-        /// NONE keeps the message's own mode.
+        /// Unknown keeps the message's own mode.
         /// </summary>
         public bool PreParse(TraceMessage message, TraceModeParameters modePars)
         {
-            if (modePars.Name != IOLinkMode.NONE)
+            if (modePars.Name != IOLinkMode.Unknown)
                 message.mode = modePars.Name;
             ParseAndCheckMasterMessage(message);
             ParseAndCheckDeviceMessage(message);
@@ -142,14 +142,14 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             if (modePars.ODLength == -1 || modePars.PDInLength == -1 || modePars.PDOutLength == -1)
                 return false;
 
-            // Page-channel cycles carry no OD. In interleave mode a cycle carries PD only on the
-            // page channel and only in its own direction.
-            int ODLength = message.ch == MessageChannel.PAGE ? 0 : modePars.ODLength;
+            // Process-channel (interleave) cycles carry no OD. In interleave mode a cycle carries
+            // PD only on the process channel and only in its own direction.
+            int ODLength = message.ch == MessageChannel.PD ? 0 : modePars.ODLength;
             int PDOutLength = modePars.IsInterleave &&
-                              !(message.ch == MessageChannel.PAGE && message.dir == MessageDirection.Write) ? 0 :
+                              !(message.ch == MessageChannel.PD && message.dir == MessageDirection.Write) ? 0 :
                               modePars.PDOutLength;
             int PDInLength = modePars.IsInterleave &&
-                             !(message.ch == MessageChannel.PAGE && message.dir == MessageDirection.Read) ? 0 :
+                             !(message.ch == MessageChannel.PD && message.dir == MessageDirection.Read) ? 0 :
                              modePars.PDInLength;
 
             switch (modePars.Name)
@@ -162,13 +162,13 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                     // A positive configured override replaces the mode's OD length. For PD
                     // lengths, 0 is a valid override.
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthPreoper > 0)
-                        ODLength = com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthPreoper;
+                        ODLength = (int)com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthPreoper;
                     PDOutLength = 0;
                     PDInLength = 0;
                     break;
                 case IOLinkMode.Operate:
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthOper > 0)
-                        ODLength = com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthOper;
+                        ODLength = (int)com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthOper;
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDInLength >= 0)
                         PDInLength = com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDInLength;
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDOutLength >= 0)
@@ -211,7 +211,7 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         {
             List<byte> m = message.MasterMessage.DataBytes;
             List<byte> d = message.DeviceMessage.DataBytes;
-            if (modePars.IsInterleave && message.ch != MessageChannel.PAGE)
+            if (modePars.IsInterleave && message.ch != MessageChannel.PD)
                 return;
 
             if (!modePars.IsInterleave || message.dir == MessageDirection.Write)
@@ -239,7 +239,7 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         {
             List<byte> m = message.MasterMessage.DataBytes;
             List<byte> d = message.DeviceMessage.DataBytes;
-            if (message.ch == MessageChannel.PAGE)
+            if (message.ch == MessageChannel.PD)
                 return;
             if (message.dir == MessageDirection.Write)
             {
@@ -262,9 +262,9 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             {
                 case MessageChannel.PAGE:
                     if (message.addressCtrl == 0x00)
-                        message.type = (message.dir == MessageDirection.Read ? MesType.ProcessDataInWrite : MesType.ProcessDataOutWrite);
+                        message.type = (message.dir == MessageDirection.Read ? MesType.ParRead : MesType.CMD);
                     else
-                        message.type = (message.dir == MessageDirection.Read ? MesType.ProcessDataInWrite : MesType.ProcessDataOutWriteIsolated);
+                        message.type = (message.dir == MessageDirection.Read ? MesType.ParRead : MesType.ParWrite);
                     break;
 
                     case MessageChannel.ISDU:
@@ -295,12 +295,12 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                         message.type = MesType.ISDUCtrlReserved;
                     break;
                 case MessageChannel.PD:
-                    message.type = (message.dir == MessageDirection.Read ? MesType.ProcessDataInRead : MesType.ProcessDataOutRead);
+                    message.type = (message.dir == MessageDirection.Read ? MesType.PDInRead : MesType.PDOutWrite);
                     break;
 
                 case MessageChannel.EVENT:
                     if (message.addressCtrl == 0x00)
-                        message.type = (message.dir == MessageDirection.Read ? MesType.DiagnosisReadBuffer : MesType.EventWriteBuffer);
+                        message.type = (message.dir == MessageDirection.Read ? MesType.EventReadStatus : MesType.EventResetStatus);
                     else
                     if (message.dir == MessageDirection.Read)
                         message.type = MesType.EventReadBuffer;
