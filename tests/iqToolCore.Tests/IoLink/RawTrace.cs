@@ -45,8 +45,10 @@ namespace iqToolCore.Tests.IoLink
 
     internal sealed class NoProgress : IOperationProgress
     {
+        public void Init(string task) { }
         public void Init(string task, ulong quantity) { }
-        public void Next(string msg) { }
-        public bool IsCanceled => false;
+        public void Report(int percentProcessed, string message = "") { }
+        public void Next(string msg = "") { }
+        public bool IsCanceled { get; set; }
     }
 }
