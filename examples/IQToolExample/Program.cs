@@ -18,7 +18,10 @@ namespace IQToolExample
             if (args.Length < 3)
             {
                 Console.WriteLine("usage: IQToolExample <host> <port> <command> [args]");
-                Console.WriteLine("commands: identity");
+                Console.WriteLine("commands: identity, flash <image.bin>, metainfo <serial>");
+                Console.WriteLine("          master | portconfig [name=value ...] | portmode <mode> | isdu-read <index> <subindex>\n" +
+                              "          isdu-write <index> <subindex> <hex> | pd [hex PD out] | power on|off");
+                Console.WriteLine("          monitor <frames> <file>");
                 return 2;
             }
             _configuration = new GadgetConnectionConfiguration
@@ -36,6 +39,20 @@ namespace IQToolExample
                     case "identity":
                         Identity();
                         break;
+                    case "flash":
+                        Flash(commandArgs[0]);
+                        break;
+                    case "metainfo":
+                        MetaInfo(commandArgs[0]);
+                        break;
+                    case "master": MasterInfo(); break;
+                    case "portconfig": PortConfiguration(commandArgs); break;
+                    case "portmode": PortMode(commandArgs[0]); break;
+                    case "isdu-read": Isdu(commandArgs, false); break;
+                    case "isdu-write": Isdu(commandArgs, true); break;
+                    case "pd": ProcessData(commandArgs); break;
+                    case "power": Power(commandArgs[0]); break;
+                    case "monitor": MonitorTrace(commandArgs); break;
                     default:
                         Console.WriteLine("unknown command: " + args[2]);
                         return 2;

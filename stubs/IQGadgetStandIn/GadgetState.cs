@@ -88,6 +88,11 @@ namespace IQGadgetStandIn
                 {
                     return command == 0x01 ? GetParameter(data) : SetParameter(data);
                 }
+                // 0x30 to 0x34 are the bootloader's (Flash.cs), for the application and the monitor image.
+                if (command >= 0x30 && command <= 0x34 && (channel == ChannelInterface || channel == ChannelMonitor))
+                {
+                    return HandleFlash(channel, command, data);
+                }
                 switch (channel)
                 {
                     case ChannelInterface:
@@ -95,7 +100,7 @@ namespace IQGadgetStandIn
                     case ChannelIoLink:
                         return Mode == ModeMaster ? HandleIoLink(command, data) : Reply(StatusWrongMode);
                     case ChannelMonitor:
-                        return Mode == ModeMonitor ? Reply(StatusUnknownCommand) : Reply(StatusWrongMode);
+                        return Mode == ModeMonitor ? HandleMonitor(command, data) : Reply(StatusWrongMode);
                     default:
                         return Reply(StatusUnknownCommand);
                 }
@@ -157,6 +162,7 @@ namespace IQGadgetStandIn
                 case 1: return SetMode(value);
                 case 7: return value.Length == 1 ? SetPower(value[0] != 0) : Reply(StatusBadValue);
                 case 30: return SetPortMode(value);
+                case 60: return SetDataStorageActivation(value);
             }
             byte[] stored;
             if (!_parameters.TryGetValue(number, out stored))
@@ -201,7 +207,7 @@ namespace IQGadgetStandIn
             info.Add((byte)_supportedModes);
             info.Add((byte)(_supportedModes >> 8));
             info.AddRange(_softwareVariant.Select(c => (byte)c));
-            info.Add(0); // customer byte: no trigger
+            info.Add(_customerByte);
             info.Add(0);
             return info.ToArray();
         }

@@ -23,8 +23,9 @@ namespace IQGadgetStandIn
         private const int PdInLength = 2, PdOutLength = 2;
         private const ushort CounterStepIndex = 0x40;
 
-        // Event "communication lost": single shot | notification | local (master) | instance 0
+        // Events "communication lost" and "new device": single shot | notification | local (master) | instance 0
         private static readonly byte[] CommLostEvent = { 0x58, 0xFF, 0x22 };
+        private static readonly byte[] NewDeviceEvent = { 0x58, 0xFF, 0x21 };
 
         private readonly Dictionary<ushort, IsduEntry> _isdu = new Dictionary<ushort, IsduEntry>();
         private readonly Queue<byte[]> _events = new Queue<byte[]>();
@@ -57,6 +58,11 @@ namespace IQGadgetStandIn
         /// PD out validity as set by MasterCommand 0x98 (valid) / 0x99 (invalid).
         /// </summary>
         public bool PdOutValid { get; private set; }
+
+        /// <summary>
+        /// The counter the device sent as PD in in the last port cycle.
+        /// </summary>
+        public ushort PdInCounter => _pdInCounter;
 
         /// <summary>
         /// The device talks IO-Link while it is powered and the port is in preoperate or operate.
@@ -159,16 +165,17 @@ namespace IQGadgetStandIn
         }
 
         /// <summary>
-        /// Losing the device queues "communication lost"; PD out is valid in operate only.
+        /// Losing the device queues "communication lost", a device that starts to communicate
+        /// "new device"; PD out is valid in operate only.
         /// </summary>
         private byte[] ChangePort(byte mode, bool powered)
         {
             bool wasCommunicating = Communicating;
             PortMode = mode;
             DevicePowered = powered;
-            if (wasCommunicating && !Communicating)
+            if (wasCommunicating != Communicating)
             {
-                _events.Enqueue(CommLostEvent);
+                _events.Enqueue(Communicating ? NewDeviceEvent : CommLostEvent);
             }
             if (PortState != PortOperate)
             {
@@ -199,7 +206,8 @@ namespace IQGadgetStandIn
 
         /// <summary>
         /// [status, PD in...]. Each status poll is one port cycle: it hands a new PD out to the
-        /// device, finishes a running ISDU transfer and, in operate, reads the next counter value.
+        /// device, finishes a running ISDU transfer, takes a data storage backup if one is due and,
+        /// in operate, reads the next counter value.
         /// </summary>
         private byte[] GetStatus()
         {
@@ -212,6 +220,7 @@ namespace IQGadgetStandIn
                 | (_newPdOutPending ? 0x80 : 0));
             _newPdOutPending = false;
             _odBusy = false;
+            UploadDataStorage();
             if (!operate)
             {
                 return Reply(StatusOk, status);

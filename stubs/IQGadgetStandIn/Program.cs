@@ -8,12 +8,12 @@ namespace IQGadgetStandIn
 {
     /// <summary>
     /// Command line: --port N (0 = any free port) --gadget iqInterface|iqLink --firmware 1.2.0.0
-    /// --bootloader 3.0.0.0 --serial 258 --hardware 1.0. Runs until killed.
+    /// --bootloader 3.0.0.0 --serial 258 --hardware 3.0. Runs until killed.
     /// </summary>
     internal static class Program
     {
         private const string Usage = "usage: IQGadgetStandIn [--port N] [--gadget iqInterface|iqLink] [--firmware 1.2.0.0] " +
-                                     "[--bootloader 3.0.0.0] [--serial 258] [--hardware 1.0]";
+                                     "[--bootloader 3.0.0.0] [--serial 258] [--hardware 3.0]";
 
         private static int Main(string[] args)
         {

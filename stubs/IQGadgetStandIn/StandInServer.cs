@@ -26,7 +26,7 @@ namespace IQGadgetStandIn
         public Version Firmware { get; set; } = new Version(1, 2, 0, 0);
         public Version Bootloader { get; set; } = new Version(3, 0, 0, 0);
         public ulong Serial { get; set; } = 258;
-        public Version Hardware { get; set; } = new Version(1, 0);
+        public Version Hardware { get; set; } = new Version(3, 0);
     }
 
     /// <summary>
@@ -54,6 +54,7 @@ namespace IQGadgetStandIn
         {
             _options = options;
             State = new GadgetState(options);
+            State.SendUnsolicited = Send;
         }
 
         /// <summary>
@@ -135,6 +136,7 @@ namespace IQGadgetStandIn
                         {
                             _client = client;
                         }
+                        State.ClientConnected();
                         try
                         {
                             Serve(client.GetStream());
@@ -147,6 +149,7 @@ namespace IQGadgetStandIn
                         {
                             _client = null;
                         }
+                        State.LinkClosed();
                     }
                 }
             }

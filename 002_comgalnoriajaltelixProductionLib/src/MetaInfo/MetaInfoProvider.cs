@@ -277,7 +277,7 @@ namespace com.galnoria.jaltelix.ProductionLib.MetaInfo
             }
 
             // The key table follows the connected gadget's own identity, not the gadgetID
-            // argument. Any ID other than IQ_INTERFACE or IQ_LINK throws.
+            // argument. Any ID other than IQinterface or IQLink throws.
             string keyString = KeyFileManager.GetKeyFileData(_iqGadget.Identity.ID);
             FlashBlock metaBlock = PrepareMetaInfoBlock(keyString, productInfo);
             _iqGadget.Bootloader.UpdateFirmwarePage(ch, gadgetID, identity, metaBlock, productInfo.HardwareVersion, productInfo.FirmwareVersion, bootloaderVersion);

@@ -30,6 +30,14 @@ namespace com.galnoria.jaltelix.IoLinkMasters.Gadget
     /// length or value, 4 not allowed in the current mode, 5 CRC error, 6 busy).</item>
     /// <item>Parameters: command 0x01 [number] reads a parameter's bytes, 0x02 [number, bytes]
     /// writes them. Numbers are the positions of <see cref="IQInterfaceParamValues"/>.</item>
+    /// <item>Bootloader, on IQInterface for the application and IQMonitor for the monitor image
+    /// (flash pages of 1024 bytes, CRCs are CRC-16/XMODEM, low byte first): 0x30 [identity,
+    /// flags, application version (4), bootloader version (4)] starts a download (flags bit 0:
+    /// bootloader pages come too); 0x31 [page, buffer, up to 256 bytes] loads a buffer of a page;
+    /// 0x32 [gadget ID, identity, page, CRC] programs the loaded page if its CRC matches (page 13,
+    /// the meta-info page, needs no download); 0x33 [CRC] checks the downloaded application
+    /// (pages 16 and up); 0x34 [] resets the gadget, which then installs a checked application
+    /// and reports IQParIQIOperMode 3 until it runs it.</item>
     /// <item>A frame on the IQMonitor channel with command 0x80 is unsolicited: its DATA is one
     /// raw monitor frame, without a status byte.</item>
     /// </list>

@@ -1,5 +1,6 @@
 using System;
 using com.galnoria.jaltelix.Init.Logger;
+using com.galnoria.jaltelix.IoLinkMasters.Gadget.Bootloader;
 using com.galnoria.jaltelix.IoLinkMasters.Gadget.ConnectionConfiguration;
 using com.galnoria.jaltelix.IoLinkMasters.IQMaster;
 using com.galnoria.jaltelix.IoLinkMasters.IQMaster.Revisions.R0;
@@ -35,6 +36,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.Gadget
             try
             {
                 Identity = new IQGadgetIdentity(_gadgetCommunication);
+                Bootloader = new IQBootloader(_gadgetCommunication, Identity);
                 _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParSWToolID, (byte)configuration.ToolID, false);
                 byte currentMode = _gadgetCommunication.ReadIQParameter<byte>(IQInterfaceParamValues.IQParIQIOperMode, false);
                 _gadgetCommunication.CurrentMode = Enum.IsDefined(typeof(IQGadgetOperatingMode), (int)currentMode)
@@ -83,6 +85,11 @@ namespace com.galnoria.jaltelix.IoLinkMasters.Gadget
         /// Identity read on connection
         /// </summary>
         public IQGadgetIdentity Identity { get; private set; }
+
+        /// <summary>
+        /// Flashes firmware images and pages into the gadget
+        /// </summary>
+        public IQBootloader Bootloader { get; private set; }
 
         /// <summary>
         /// Mode the gadget is in

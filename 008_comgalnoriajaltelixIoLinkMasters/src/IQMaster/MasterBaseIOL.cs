@@ -45,10 +45,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             //Read stack and firmware version
             readMasterVersion();
 
-            // Device power is read at construction only when the device ID is 1.
-            if (_activeDevice.DeviceID == 1u)
-                IsDevicePowered = ReadDevicePower();
-            
+            IsDevicePowered = ReadDevicePower();
         }
         #endregion
 
@@ -484,6 +481,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
                     1,2,0xff, 
                     deviceCntrl[0]
                   });
+            IsDevicePowered = ReadDevicePower();
             IOLPowerSwitchRsp?.Invoke();
         }
 
@@ -713,9 +711,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
                     oldState = _iqMstStatus.state;
                     _iqMstStatus.state = newIQMstStatus.state;
                 }
-                // Both arguments are read after the assignment above, so subscribers get the new
-                // state twice; oldState holds the previous value.
-                IOLStateChanged?.Invoke(_iqMstStatus.state, newIQMstStatus.state);
+                IOLStateChanged?.Invoke(oldState, newIQMstStatus.state);
 
                 // PD and pending request timeouts are reset only when the port enters or leaves a
                 // communicating state, not on every state change.

@@ -23,14 +23,13 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
         #region Methods
 
         /// <summary>
-        /// Sends the mode command first and updates the cached status only afterwards, so if the
-        /// send throws, the cached state keeps the previous mode.
+        /// Sends the mode command; the next status poll sees the port's new state and raises
+        /// IOLStateChanged.
         /// </summary>
         public override void SetPortMode(PortOperatingModeIOL operatingMode)
         {
             ActiveLogger.Trace(ModuleName.IQIOLink, string.Format("Set new mode: {0}", operatingMode));
             _gadgetCommunication.SendRecvCommand(IQCommChannel.IOLink, IQMasterCommand.SetOperMode.GetValue<byte>(), new List<byte>() { operatingMode.GetValue<byte>() });
-            _iqMstStatus.state = operatingMode;
         }
 
         /// <summary>
@@ -50,6 +49,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
         /// </summary>
         public override void WritePortConfiguration(IMasterPortConfiguration portConfiguration)
         {
+            Require.That(_portConfiguration != null, () => "Read the port configuration before writing it");
             ((_portConfiguration as MasterR1PortConfiguration)).Write(portConfiguration);
         }
 
@@ -59,6 +59,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             var isonList = new List<byte>();
             isonList.Add(isOn == true ? (byte)1 : (byte)0);
             _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParIOLPower, isonList, false);
+            IsDevicePowered = ReadDevicePower();
         }
 
         protected override bool ReadDevicePower()

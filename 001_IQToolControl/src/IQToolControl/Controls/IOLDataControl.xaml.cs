@@ -25,7 +25,7 @@ namespace IQToolControl.Controls
             // Captured before any error colouring so the normal foreground can be restored later.
             DefaultBrush = this.DataTextBox.Foreground;
             TypeComboBox.ItemsSource = Enum.GetValues(typeof(IOLDataType));
-            TypeComboBox.SelectedItem = IOLDataType.HexadecimalTextControl;
+            TypeComboBox.SelectedItem = IOLDataType.hexar;
             DataChangedHandler = () => UpdateText();
             iolData.Changed += DataChangedHandler;
 

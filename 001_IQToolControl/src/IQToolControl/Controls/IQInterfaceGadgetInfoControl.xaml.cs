@@ -12,6 +12,11 @@ namespace IQToolControl.Controls
     [SuppressMessage("ReSharper", "StringLiteralTypo")]
     public partial class IQInterfaceGadgetInfoControl : UserControl
     {
+        public IQInterfaceGadgetInfoControl()
+        {
+            InitializeComponent();
+        }
+
         private void GenerateButton_Click(object sender, RoutedEventArgs e)
         {
 

@@ -1,5 +1,3 @@
-using com.galnoria.jaltelix.IoLinkMasters.Model;
-
 namespace IQToolControl.Controls
 {
     /// <summary>

@@ -50,7 +50,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.ConnectedDevice
         {
             get
             {
-                var response = _gadgetCommunication.ReadIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParDeviceID));
+                var response = _gadgetCommunication.ReadIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParRealDeviceID));
                 // The length is checked before conversion, so a short or long reply fails here
                 // instead of yielding a wrong number.
                 Require.That(response.Count == IOLDevIdentByteLength.DeviceID, () => "Connected Device ID wrong length");
@@ -80,7 +80,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.ConnectedDevice
         {
             get
             {
-                var response = _gadgetCommunication.ReadIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParDeviceFunctionID));
+                var response = _gadgetCommunication.ReadIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParRealDeviceFunctionID));
                 Require.That(response.Count == IOLDevIdentByteLength.FunctionID, () => "Connected Device Function ID wrong length");
 
                 // Reversed for the same byte-order reason as DeviceID.
@@ -173,7 +173,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.ConnectedDevice
         {
             get
             {
-                return (RevisionIdIOL)(_gadgetCommunication.ReadIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParConfigRevisionID)))[0];
+                return (RevisionIdIOL)(_gadgetCommunication.ReadIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParRealRevisionID)))[0];
             }
 
             set
@@ -186,7 +186,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.ConnectedDevice
         {
             get
             {
-                var response = _gadgetCommunication.ReadIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParDeviceSernum));
+                var response = _gadgetCommunication.ReadIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParRealDeviceSernum));
                 // The Count check runs first, so response[0] is never read from an empty reply.
                 // The first byte is a length prefix and may not exceed the identification limit.
                 Require.That(response.Count > 0 && response[0] <= IOLDevIdentByteLength.SerialNumber, () => "Connected Device serial number wrong length");
@@ -215,7 +215,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.ConnectedDevice
         {
             get
             {
-                var response = _gadgetCommunication.ReadIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParDeviceVendorID));
+                var response = _gadgetCommunication.ReadIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParRealDeviceVendorID));
                 Require.That(response.Count == IOLDevIdentByteLength.VendorID, () => "Connected Device Vendor ID wrong length");
 
                 // Reversed for the same byte-order reason as DeviceID.

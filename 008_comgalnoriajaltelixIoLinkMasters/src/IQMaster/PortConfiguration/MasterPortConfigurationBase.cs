@@ -99,7 +99,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.PortConfiguration
         {
             // Values are cast straight to the enums, so a byte without a defined member is kept as
             // that raw number.
-            OperatingMode = (PortOperatingModeIOL)(_gadgetCommunication.ReadIQParameter<byte>(IQInterfaceParamValues.IQParIQIOperMode, false));
+            OperatingMode = (PortOperatingModeIOL)(_gadgetCommunication.ReadIQParameter<byte>(IQInterfaceParamValues.IQParPortOperMode, false));
             RevisionIoLink = (RevisionIdIOL)(_gadgetCommunication.ReadIQParameter<byte>(IQInterfaceParamValues.IQParConfigRevisionID, false));
             InspectionLevel = (InspectionLevelIOL)(_gadgetCommunication.ReadIQParameter<byte>(IQInterfaceParamValues.IQParInspectionLevel, false));
             VendorIDCompability = (_gadgetCommunication.ReadIQParameter<ushort>(IQInterfaceParamValues.IQParDeviceVendorID, true));
@@ -118,8 +118,8 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.PortConfiguration
         public virtual void Write(IMasterPortConfiguration portConfiguration)
         {
             PrintConfiguration("Try to write port configuration");
-            _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParIQIOperMode, (byte)portConfiguration.OperatingMode, false);
-            _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParConfigRevisionID, (byte)RevisionIoLink, false);
+            _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParPortOperMode, (byte)portConfiguration.OperatingMode, false);
+            _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParConfigRevisionID, (byte)portConfiguration.RevisionIoLink, false);
             _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParInspectionLevel, (byte)portConfiguration.InspectionLevel, false);
             _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParDeviceVendorID, portConfiguration.VendorIDCompability, true);
             // BitConverter gives four bytes in machine order, least significant first on

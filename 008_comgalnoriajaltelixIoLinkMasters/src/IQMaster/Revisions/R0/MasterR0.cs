@@ -44,6 +44,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.Revisions.R0
         /// </summary>
         public override void WritePortConfiguration(IMasterPortConfiguration portConfiguration)
         {
+            Require.That(_portConfiguration != null, () => "Read the port configuration before writing it");
             ((_portConfiguration as MasterR0PortConfiguration)).Write(portConfiguration);
         }
 

@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using com.galnoria.jaltelix.Init;
+using Logger = com.galnoria.jaltelix.Init.Logger;
 using com.galnoria.jaltelix.UserControls.Progress;
 using com.galnoria.jaltelix.Utils;
 using ProgressAsBackgroundWorker = com.galnoria.jaltelix.UserControls.Progress.ProgressAsBackgroundWorker;

@@ -298,6 +298,14 @@ namespace com.galnoria.jaltelix.DataTypes
         }
 
         /// <summary>
+        /// Gets the serial number as a number.
+        /// </summary>
+        public ulong SerialNumberInt
+        {
+            get { return _serialNumber; }
+        }
+
+        /// <summary>
         /// Gets or sets the software variant.
         /// </summary>
         /// <value>The software variant.</value>

@@ -30,7 +30,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.Revisions.R1.PortConfigur
         {
             base.Load();
             IsNPNScanMode = _gadgetCommunication.ReadIQParameter<bool>(IQInterfaceParamValues.IQParNPNScanMode, false);
-            CycleTimeOperateMS = _gadgetCommunication.ReadIQParameter<ushort>(IQInterfaceParamValues.IQParPortCycle, false);
+            CycleTimeOperateMS = _gadgetCommunication.ReadIQParameter<ushort>(IQInterfaceParamValues.IQParConfigCycleTimeOperate, false);
             // base.Load has already logged once, so the configuration appears twice in the log,
             // the second time with these two values.
             PrintConfiguration("Port configuration was read from gadget");
@@ -39,11 +39,11 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.Revisions.R1.PortConfigur
         public override void Write(IMasterPortConfiguration portConfiguration)
         {
             // The base parameters and the data-storage state are written first. NPN scan mode and
-            // port cycle time follow.
+            // operate cycle time follow.
             base.Write(portConfiguration);
             PrintConfiguration("Try to write port configuration");
             _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParNPNScanMode, portConfiguration.IsNPNScanMode, false);
-            _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParPortCycle, portConfiguration.CycleTimeOperateMS, false);
+            _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParConfigCycleTimeOperate, portConfiguration.CycleTimeOperateMS, false);
         }
         #endregion
     }

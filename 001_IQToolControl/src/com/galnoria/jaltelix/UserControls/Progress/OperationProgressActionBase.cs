@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
-using com.galnoria.jaltelix.Init;
+using Logger = com.galnoria.jaltelix.Init.Logger;
 using com.galnoria.jaltelix.Utils;
 
 namespace com.galnoria.jaltelix.UserControls.Progress

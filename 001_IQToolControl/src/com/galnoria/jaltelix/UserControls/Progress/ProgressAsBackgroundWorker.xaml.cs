@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
+using com.galnoria.jaltelix.Utils;
 
 // ReSharper disable ConditionIsAlwaysTrueOrFalse
 

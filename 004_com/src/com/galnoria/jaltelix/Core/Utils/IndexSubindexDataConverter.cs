@@ -38,8 +38,8 @@ namespace com.galnoria.jaltelix.Core.Utils
 
             // Index must be readable as UInt16 and subindex as Byte. Data has no type check and is
             // passed on as its hex array.
-            ExceptionalVerify.True (index.IsTypeToGet (IOLDataType.UInt16), "IndexSubindexMultiConverter wrong index type");
-            ExceptionalVerify.True (subindex.IsTypeToGet (IOLDataType.Byte), "IndexSubindexMultiConverter wrong subindex type");
+            ExceptionalVerify.True (index.IsTypeToGet (IOLDataType.uint16), "IndexSubindexMultiConverter wrong index type");
+            ExceptionalVerify.True (subindex.IsTypeToGet (IOLDataType.uint8), "IndexSubindexMultiConverter wrong subindex type");
 
             // Consumers read the items by position, so the order index, subindex, data must stay
             // as it is.
@@ -92,8 +92,8 @@ namespace com.galnoria.jaltelix.Core.Utils
             ExceptionalVerify.NullArgument (index, "IndexSubindexMultiConverter index object");
             ExceptionalVerify.NullArgument (subindex, "IndexSubindexMultiConverter subindex object");
 
-            ExceptionalVerify.True (index.IsTypeToGet (IOLDataType.UInt16), "IndexSubindexMultiConverter wrong index type");
-            ExceptionalVerify.True (subindex.IsTypeToGet (IOLDataType.Byte), "IndexSubindexMultiConverter wrong subindex type");
+            ExceptionalVerify.True (index.IsTypeToGet (IOLDataType.uint16), "IndexSubindexMultiConverter wrong index type");
+            ExceptionalVerify.True (subindex.IsTypeToGet (IOLDataType.uint8), "IndexSubindexMultiConverter wrong subindex type");
 
             // Consumers read the items by position, so index must stay first and subindex second.
             IList array = new List<object>
