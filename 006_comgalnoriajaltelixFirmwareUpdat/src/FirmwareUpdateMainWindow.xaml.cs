@@ -74,7 +74,7 @@ namespace com.galnoria.jaltelix.FirmwareUpdate
          }
          if (TaskbarItemInfo != null)
          {
-            TaskbarItemInfo.ProgressValue = 0.0;
+            TaskbarItemInfo.SetCurrentValue(System.Windows.Shell.TaskbarItemInfo.ProgressValueProperty, 0.0);
          }
       }
 
