@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using com.galnoria.jaltelix.Core.Communication;
 using com.galnoria.jaltelix.IoLinkMasters.Gadget;
 using com.galnoria.jaltelix.IoLinkMasters.Gadget.ConnectionConfiguration;
@@ -20,6 +21,17 @@ namespace iqToolCore.Tests.Gadget
     /// </summary>
     public sealed class StandIn : IDisposable
     {
+        /// <summary>
+        /// The master polls and times out its requests (1 s) on thread pool timers. A test thread
+        /// blocked in a wait can leave the pool (minimum = processor count) without a free thread
+        /// for them for more than half a second, so the minimum is raised.
+        /// </summary>
+        static StandIn()
+        {
+            ThreadPool.GetMinThreads(out int workers, out int ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 16), ports);
+        }
+
         public StandIn(GadgetKind kind = GadgetKind.iqLink)
         {
             Server = new StandInServer(new StandInOptions { Gadget = kind });
