@@ -39,13 +39,13 @@ namespace com.galnoria.jaltelix.IoLinkMasters.Gadget
                 Bootloader = new IQBootloader(_gadgetCommunication, Identity);
                 _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParSWToolID, (byte)configuration.ToolID, false);
                 byte currentMode = _gadgetCommunication.ReadIQParameter<byte>(IQInterfaceParamValues.IQParIQIOperMode, false);
-                _gadgetCommunication.CurrentMode = Enum.IsDefined(typeof(IQGadgetOperatingMode), (int)currentMode)
-                    ? (IQGadgetOperatingMode)currentMode
-                    : IQGadgetOperatingMode.NotSet;
+                // Bootloader (2) and software update (3) have no member: the gadget is installing.
+                bool isInstalling = !Enum.IsDefined(typeof(IQGadgetOperatingMode), (int)currentMode);
+                _gadgetCommunication.CurrentMode = isInstalling ? IQGadgetOperatingMode.NotSet : (IQGadgetOperatingMode)currentMode;
                 ActiveLogger.Debug(ModuleName.GadgetCommunication,
                     $"Connected to {Identity.Gadget}, firmware {Identity.ProductInfo.FirmwareVersion}, mode {currentMode}");
 
-                if (Enum.IsDefined(typeof(IQGadgetOperatingMode), (int)currentMode))
+                if (!isInstalling)
                 {
                     switch (requestedMode)
                     {
