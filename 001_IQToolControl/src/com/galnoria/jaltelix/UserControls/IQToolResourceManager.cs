@@ -12,7 +12,7 @@ namespace com.galnoria.jaltelix.UserControls
         {
             // Loaded by name, so resources come from iqtoolcontrol whichever assembly calls.
             var executingAssembly = Assembly.Load(@"iqtoolcontrol");
-            rm = new ResourceManager($"com.galnoria.jaltelix.UserControls.Resources", executingAssembly);
+            rm = new ResourceManager("com.galnoria.jaltelix.UserControls.Properties.Resources", executingAssembly);
         }
 
         /// <summary>

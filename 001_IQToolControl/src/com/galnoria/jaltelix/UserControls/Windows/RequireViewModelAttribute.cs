@@ -40,7 +40,14 @@ namespace com.galnoria.jaltelix.UserControls.Windows
                 if (assembly.GetCustomAttributes<ViewModelsRequiredAttribute>().Any())
                 {
                     foreach (var type in assembly.GetTypes())
-                    { }
+                    {
+                        foreach (var member in type.GetMembers(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static))
+                        {
+                            var required = member.GetCustomAttribute<RequireViewModelAttribute>();
+                            if (required != null)
+                                _vmMap.TryAdd(required.ViewModelType, null);
+                        }
+                    }
                 }
             }
         }
