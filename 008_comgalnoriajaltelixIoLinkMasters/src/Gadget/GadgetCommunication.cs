@@ -243,15 +243,14 @@ namespace com.galnoria.jaltelix.IoLinkMasters.Gadget
         /// </summary>
         public T ReadIQParameter<T>(IQInterfaceParamValues parameter, bool isBigEndian)
         {
-            List<byte> data = ReadIQParameterObject(parameter, isBigEndian).ToList();
-            data.AddRange(new byte[2]);
+            IList<byte> data = ReadIQParameterObject(parameter, isBigEndian);
             object value;
             if (typeof(T) == typeof(bool))
-                value = data[0] != 0;
+                value = data.FirstOrDefault() != 0;
             else if (typeof(T) == typeof(ushort))
-                value = BitConverter.ToUInt16(data.ToArray(), 0);
+                value = data.Take(2).AsUInt16();
             else
-                value = data[0];
+                value = data.FirstOrDefault();
             return (T)value;
         }
 
@@ -260,9 +259,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.Gadget
         /// </summary>
         public uint ReadIQParameterUint24(IQInterfaceParamValues parameter, bool isBigEndian)
         {
-            List<byte> data = ReadIQParameterObject(parameter, isBigEndian).ToList();
-            data.AddRange(new byte[4]);
-            return BitConverter.ToUInt32(data.ToArray(), 0) & 0xFFFFFF;
+            return ReadIQParameterObject(parameter, isBigEndian).Take(3).AsUInt32();
         }
 
         /// <summary>
@@ -273,7 +270,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.Gadget
             IList<byte> data = ReadIQParameterObject(parameter, isBigEndian);
             return data.Count == 0
                 ? string.Empty
-                : new string(data.Skip(1).Take(data[0]).Select(b => (char)b).ToArray());
+                : data.Skip(1).Take(data[0]).AsStringUTF16PerByte();
         }
 
         /// <summary>
