@@ -295,11 +295,12 @@ namespace com.galnoria.jaltelix.ProductionLib.MetaInfo
             List<byte> ProductInfosBytes = info.ToBytes();
 
             List<byte> block_bytes = new List<byte>();
-            // The block layout is the 256 key bytes, then X, then Y, then the product info, then
-            // zero padding up to 1024 bytes.
+            // The block layout is the 256 key bytes, then X, then Y, then the product info
+            // encrypted from that X and Y on, then zero padding up to 1024 bytes.
             block_bytes.AddRange(encoder.Key);
             block_bytes.Add(encoder.getX);
             block_bytes.Add(encoder.getY);
+            encoder.rc4(ProductInfosBytes);
             block_bytes.AddRange(ProductInfosBytes);
             // Padding is 766 - n zero bytes for n info bytes; for example, 40 info bytes get 726
             // zeros. More than 766 info bytes makes the size negative and the allocation throws.
