@@ -6,7 +6,7 @@ namespace com.galnoria.jaltelix.Configuration
 {
     [Serializable]
     [XmlRoot]
-    public class MonitorSettings
+    public class MonitorSettings : ICloneable
     {
         private static readonly string _defaultWorkingDirectory;
 
@@ -42,6 +42,15 @@ namespace com.galnoria.jaltelix.Configuration
                 TracePathFolder = _defaultWorkingDirectory,
                 SavePd2File = false
             };
+        }
+
+        /// <summary>
+        /// Копирует объект
+        /// </summary>
+        /// <returns>Копия текущего объекта</returns>
+        public object Clone()
+        {
+            return MemberwiseClone();
         }
     }
 }

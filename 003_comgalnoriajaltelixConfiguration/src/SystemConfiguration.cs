@@ -46,6 +46,7 @@ namespace com.galnoria.jaltelix.Configuration
             // element was missing from the loaded XML.
             cloneConfig.ConnectionConfiguration = (GadgetConnectionConfiguration) ConnectionConfiguration.Clone();
             cloneConfig.MonitorParserConfiguration = (MonitorParserConfiguration) MonitorParserConfiguration.Clone();
+            cloneConfig.Settings = (MonitorSettings) Settings.Clone();
 
             return cloneConfig;
         }

@@ -33,6 +33,19 @@ namespace iqToolCore.Tests.Core
         }
 
         [Fact]
+        public void WrittenConfigurationIsKeptAsACopy()
+        {
+            SystemConfiguration written = SystemConfiguration.CreateDefault();
+            Initializator.WriteSystemConfig(written);
+
+            written.Settings.TracePathFolder = "elsewhere";
+            written.Settings.SavePd2File = true;
+
+            Assert.NotEqual("elsewhere", Initializator.SystemConfig.Settings.TracePathFolder);
+            Assert.False(Initializator.SystemConfig.Settings.SavePd2File);
+        }
+
+        [Fact]
         public void CorruptFileIsReplacedByTheDefault()
         {
             File.WriteAllText(ConfigurationFile, "<SystemConfiguration><broken");
