@@ -91,6 +91,11 @@ namespace iqToolCore.Tests.DataTypes
             data.SetData(IOLDataType.uint16, (UInt16)0x5678);
             Assert.True(data.IsError);
             Assert.Equal(Bytes("00 00 12 34"), data.HexArrData);
+
+            data.FixedByteLength = 4;
+            data.SetData(IOLDataType.str, "AB");
+            Assert.Equal(Bytes("41 42 00 00"), data.HexArrData);
+            Assert.Equal("AB", data.GetDataString(IOLDataType.str));
         }
 
         [Theory]

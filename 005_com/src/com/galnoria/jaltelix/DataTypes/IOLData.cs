@@ -153,8 +153,8 @@ namespace com.galnoria.jaltelix.DataTypes
                 }
 
                 // A FixedByteLength of 0 means any length is allowed. Shorter results get leading
-                // zeros. Example: length 4 with 0x1234 gives 00 00 12 34. Longer results are not
-                // trimmed and fail below.
+                // zeros, text gets trailing ones since it ends at the first 0x00. Example: length 4
+                // with 0x1234 gives 00 00 12 34. Longer results are not trimmed and fail below.
                 if (fixedByteLength != 0)
                 {
                     if (result.Count < fixedByteLength)
@@ -162,7 +162,7 @@ namespace com.galnoria.jaltelix.DataTypes
                         int missing = fixedByteLength - result.Count;
                         for (int i = 0; i < missing; i++)
                         {
-                            result.Insert(0, (byte)0x00);
+                            result.Insert(type == IOLDataType.str ? result.Count : 0, (byte)0x00);
                         }
                     }
                 }
