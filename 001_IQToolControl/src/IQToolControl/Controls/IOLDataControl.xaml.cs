@@ -52,7 +52,7 @@ namespace IQToolControl.Controls
         {
             get { return (IOLDataType[]) TypeComboBox.ItemsSource; }
             // With fewer than two types the selector is collapsed, since there is nothing to
-            // choose; an empty array leaves the selection as it was.
+            // choose; an empty array leaves the types and the selection as they were.
             set
             {
                 if (value.Length < 2)
@@ -63,9 +63,8 @@ namespace IQToolControl.Controls
                 if (value.Length != 0)
                 {
                     TypeComboBox.SelectedItem = value[0];
+                    TypeComboBox.ItemsSource = value;
                 }
-
-                TypeComboBox.ItemsSource = value;
             }
         }
 

@@ -15,14 +15,15 @@ namespace IQToolControl.Controls
             set
             {
                 _uiLogger = value;
-                OnPropertyChanged("UiLogger.LogItems");
+                LogItemControl.ItemsSource = _uiLogger.LogItems;
+                OnPropertyChanged("UiLogger");
             }
         }
 
         public UiLoggerUserControl()
         {
             InitializeComponent();
-            // Bound once to the LogItems of the logger present at construction.
+            // Bound to the LogItems of the logger present at construction; the setter rebinds.
             LogItemControl.ItemsSource = UiLogger.LogItems;
             UiLogger.Info(UI_System, "UI Logger Initialized");
         }

@@ -29,16 +29,16 @@ namespace com.galnoria.jaltelix.UserControls.Progress
 
                 _progressWindow = new ProgressWindow();
 
-                // ShowDialog runs its own message loop, so the Closed handler and Dispatcher.Run
-                // after it are reached only once the window has closed.
-                _progressWindow.ShowDialog();
-
                 _progressWindow.Closed += (sender2, e2) =>
                 {
                     _progressWindow.Dispatcher.InvokeShutdown();
                     Dispatcher.CurrentDispatcher.InvokeShutdown();
                     _progressWindow = null;
                 };
+
+                // ShowDialog runs its own message loop, so Dispatcher.Run after it is reached only
+                // once the window has closed.
+                _progressWindow.ShowDialog();
                 Dispatcher.Run();
             });
 
