@@ -129,14 +129,15 @@ namespace com.galnoria.jaltelix.FirmwareUpdate
                MessageBox.Show(this, "Update completed");
             });
             // try to reconnect after firmware update
+            if (this._mainWindowViewModel.GadgetConnectionConfig.LastCommunication == CommunicationTypes.EthernetPort)
+            {
+               // Only Ethernet connections wait 2 s before the reconnect attempt, on the worker
+               // thread, so the window stays responsive.
+               Thread.Sleep(2000);
+
+            }
             Application.Current.Dispatcher.Invoke(() =>
             {
-               if (this._mainWindowViewModel.GadgetConnectionConfig.LastCommunication == CommunicationTypes.EthernetPort)
-               {
-                  // Only Ethernet connections wait 2 s before the reconnect attempt.
-                  Thread.Sleep(2000);
-
-               }
                if (!(this._mainWindowViewModel.IsConnected))
                {
                   connectButton_Click(sender, e);

@@ -259,6 +259,10 @@ namespace com.galnoria.jaltelix.FirmwareUpdate
             {
                errorMessage = "Serial number is empty";
             }
+            else if (!_firmwareDataDictionary.ContainsKey(GadgetManager.ActiveGadget.Identity.Gadget))
+            {
+               errorMessage = "No firmware image for " + GadgetManager.ActiveGadget.Identity.Gadget;
+            }
          }
 
 
