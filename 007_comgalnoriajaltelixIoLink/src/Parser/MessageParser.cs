@@ -54,10 +54,10 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                 return false;
             if (message.MasterMessage.DataBytes.Count < 2 || message.DeviceMessage.DataBytes.Count < 1)
                 return false;
-            if (CheckMessageLength(message, modePars))
+            if (CheckMessageLength(message, modePars, out int ODLength, out int PDOutLength, out int PDInLength))
             {
-                ExtractPDbytes(message, modePars);
-                ExtractODbytes(message, modePars);
+                ExtractPDbytes(message, modePars, PDOutLength, PDInLength);
+                ExtractODbytes(message, ODLength);
             }
             ParseMessageType(message);
             return !message.IsError;
@@ -134,23 +134,27 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                 message.Errors.Add("Preoperate can not have messages with type 2");
         }
 
-        private bool CheckMessageLength(TraceMessage message, TraceModeParameters modePars)
+        /// <summary>
+        /// Gives the checked lengths, which are the ones extraction takes.
+        /// </summary>
+        private bool CheckMessageLength(TraceMessage message, TraceModeParameters modePars, out int ODLength, out int PDOutLength, out int PDInLength)
         {
             List<byte> m = message.MasterMessage.DataBytes;
             List<byte> d = message.DeviceMessage.DataBytes;
+            ODLength = PDOutLength = PDInLength = 0;
 
             if (modePars.ODLength == -1 || modePars.PDInLength == -1 || modePars.PDOutLength == -1)
                 return false;
 
             // Process-channel (interleave) cycles carry no OD. In interleave mode a cycle carries
             // PD only on the process channel and only in its own direction.
-            int ODLength = message.ch == MessageChannel.PD ? 0 : modePars.ODLength;
-            int PDOutLength = modePars.IsInterleave &&
-                              !(message.ch == MessageChannel.PD && message.dir == MessageDirection.Write) ? 0 :
-                              modePars.PDOutLength;
-            int PDInLength = modePars.IsInterleave &&
-                             !(message.ch == MessageChannel.PD && message.dir == MessageDirection.Read) ? 0 :
-                             modePars.PDInLength;
+            ODLength = message.ch == MessageChannel.PD ? 0 : modePars.ODLength;
+            PDOutLength = modePars.IsInterleave &&
+                          !(message.ch == MessageChannel.PD && message.dir == MessageDirection.Write) ? 0 :
+                          modePars.PDOutLength;
+            PDInLength = modePars.IsInterleave &&
+                         !(message.ch == MessageChannel.PD && message.dir == MessageDirection.Read) ? 0 :
+                         modePars.PDInLength;
 
             switch (modePars.Name)
             {
@@ -207,7 +211,7 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             return isCorrect;
         }
 
-        private void ExtractPDbytes(TraceMessage message, TraceModeParameters modePars)
+        private void ExtractPDbytes(TraceMessage message, TraceModeParameters modePars, int PDOutLength, int PDInLength)
         {
             List<byte> m = message.MasterMessage.DataBytes;
             List<byte> d = message.DeviceMessage.DataBytes;
@@ -216,26 +220,26 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 
             if (!modePars.IsInterleave || message.dir == MessageDirection.Write)
             {
-                if (modePars.PDOutLength != 0)
+                if (PDOutLength != 0)
                 {
                     message.PDOut = new List<byte>();
-                    message.PDOut.AddRange(m.GetRange(2, modePars.PDOutLength));
+                    message.PDOut.AddRange(m.GetRange(2, PDOutLength));
                 }
             }
 
             if (!modePars.IsInterleave || message.dir == MessageDirection.Read)
             {
-                if (modePars.PDInLength != 0)
+                if (PDInLength != 0)
                 {
                     message.PDIn = new List<byte>();
                     // PD in sits just before the trailing status/checksum byte. For example, with
                     // 6 device bytes and PDIn 2, bytes 3..4 are taken.
-                    message.PDIn.AddRange(d.GetRange(d.Count - modePars.PDInLength - 1, modePars.PDInLength));
+                    message.PDIn.AddRange(d.GetRange(d.Count - PDInLength - 1, PDInLength));
                 }
             }
         }
 
-        private void ExtractODbytes(TraceMessage message, TraceModeParameters modePars)
+        private void ExtractODbytes(TraceMessage message, int ODLength)
         {
             List<byte> m = message.MasterMessage.DataBytes;
             List<byte> d = message.DeviceMessage.DataBytes;
@@ -245,13 +249,12 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             {
                 message.OD = new List<byte>();
                 // Write OD is at the master frame tail, read OD at the device frame head.
-                // modePars.ODLength is used even when an override changed the checked length.
-                message.OD.AddRange(m.GetRange(m.Count - modePars.ODLength, modePars.ODLength));
+                message.OD.AddRange(m.GetRange(m.Count - ODLength, ODLength));
             }
             else
             {
                 message.OD = new List<byte>();
-                message.OD.AddRange(d.GetRange(0, modePars.ODLength));
+                message.OD.AddRange(d.GetRange(0, ODLength));
             }
         }
 

@@ -96,16 +96,19 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 						withError.Errors.Add("Sequence type does not equal one, inferred before for preoperate mode: " + directPage.MSeqTypePreoper);
 						break;
 					}
-					if (directPage.ODlengthPreoper != -1)
+					if (directPage.ODlengthPreoper != -1 && modePars.ODLength != directPage.ODlengthPreoper)
 					{
 						modePars.ODLength = directPage.ODlengthPreoper;
 						isUpdated = true;
 					}
 					// Preoperate carries no process data, so both PD lengths are zero even when
 					// the OD length is still unknown.
-					modePars.PDInLength = 0;
-					modePars.PDOutLength = 0;
-					isUpdated = true;
+					if (modePars.PDInLength != 0 || modePars.PDOutLength != 0)
+					{
+						modePars.PDInLength = 0;
+						modePars.PDOutLength = 0;
+						isUpdated = true;
+					}
 					break;
 				case IOLinkMode.Operate:
 					// Interleave mode is exempt from the sequence-type check because its type is

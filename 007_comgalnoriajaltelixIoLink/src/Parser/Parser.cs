@@ -103,11 +103,13 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             else
             {
                 com.galnoria.jaltelix.Init.Logger.ActiveLogger.Warning(com.galnoria.jaltelix.Init.Logger.ModuleName.IoLink, "Message is invalid", null);
+                // Without a pending master frame no reply is missing.
+                if (_mseqState != MSeqState.DeviceMessage) return null;
             }
 
-            // data == null only for the synthetic call from EndOfRawMessages, which forces the
-            // pending master frame out without a device reply.
-            message = ComposeMasterDevicePairMessage(data == null);
+            // A null or empty frame (data == null for the synthetic call from EndOfRawMessages)
+            // forces the pending master frame out without a device reply.
+            message = ComposeMasterDevicePairMessage(data.IsNullOrEmpty());
             if (message == null) return null; // TraceMessage is not composed. Wait for one more RawMessage
             if (message.EventMessage != null)
             {
@@ -291,7 +293,8 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 
         /// <summary>
         /// Second pass: each mode's queued messages are taken out and fed again through
-        /// NewMSeqForOD, which rebuilds TraceObjects with OD objects. Returns null when cancelled.
+        /// NewMSeqForOD, which rebuilds TraceObjects with OD objects. Returns null when cancelled;
+        /// the mode being rebuilt then keeps its queued messages.
         /// </summary>
         private TraceObj ParseOD(IOperationProgress progress)
         {
@@ -301,7 +304,7 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                 traceMode.TraceObjects = new List<TraceObject>();
                 foreach (TraceMessage message in messageObjects)
                 {
-                    if (progress.IsCanceled) return null;
+                    if (progress.IsCanceled) { traceMode.TraceObjects = messageObjects; return null; }
                     progress.Next("");
                     NewMSeqForOD(message, traceMode);
                 }
@@ -310,8 +313,8 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         }
 
         /// <summary>
-        /// Parses a whole segment. If cancelled, returns what was parsed so far, without the OD
-        /// pass.
+        /// Parses a whole segment. If cancelled, returns what was parsed so far; modes the OD pass
+        /// has not finished keep their plain messages.
         /// </summary>
         public static TraceObj Parse(TraceSegment segment, ParseOptions options, IOperationProgress progress)
         {
@@ -370,7 +373,8 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             TraceMessage mesPair = null;
             if (_rawMessagesList.IsNullOrEmpty()) throw new Exception("Trace is invalid");
 
-            RawMessage rawMes = _rawMessagesList.Last();
+            // For a missing reply the pending master frame is the newest non-event frame.
+            RawMessage rawMes = (endOfTrace ? _rawMessagesList.LastOrDefault(r => r.Direction != RawMessageDirection.Event) : null) ?? _rawMessagesList.Last();
             if (rawMes.Direction == RawMessageDirection.Event)
             {
                 // event message is not related to master-device pairs
@@ -406,13 +410,14 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                     case MSeqState.DeviceMessage:
                         {
                             mesPair = new TraceMessage();
-                            // The state stays DeviceMessage here, so the new master frame becomes
-                            // the pending one. At the end of the trace the pending frame is the
-                            // newest one; otherwise it is the one before the new master frame.
+                            // For a new master frame the state stays DeviceMessage, so it becomes the
+                            // pending one and the frame before it is closed. For a missing reply the
+                            // pending frame, rawMes, is closed and none is left pending.
                             if (endOfTrace || rawMes.Direction == RawMessageDirection.Master || previousMessage == null)
                             {
                                 mesPair.MasterMessage = endOfTrace || previousMessage == null ? rawMes : previousMessage;
                                 mesPair.Errors.Add("No device response message");
+                                if (endOfTrace) _mseqState = MSeqState.MasterMessage;
                             }
                             else
                             {

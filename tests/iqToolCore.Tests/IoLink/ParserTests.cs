@@ -1,12 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using com.galnoria.jaltelix.Configuration;
+using com.galnoria.jaltelix.Core;
+using com.galnoria.jaltelix.DataTypes.Configurations.Monitor;
 using com.galnoria.jaltelix.IoLink.Model;
 using com.galnoria.jaltelix.IoLink.Parser;
 using Xunit;
 
 namespace iqToolCore.Tests.IoLink
 {
+    /// <summary>
+    /// In the Gadget collection because some cases set the parser configuration, which is global.
+    /// </summary>
+    [Collection("Gadget")]
     public class ParserTests
     {
         /// <summary>
@@ -23,6 +30,18 @@ namespace iqToolCore.Tests.IoLink
 
         private static TraceObj Parse(RawTrace raw, ParseOptions options) =>
             Parser.Parse(new TraceSegment { RawMessages = raw.Frames }, options, new NoProgress());
+
+        /// <summary>
+        /// Parses with the given monitor parser configuration in place of the system one.
+        /// </summary>
+        private static TraceObj Parse(RawTrace raw, ParseOptions options, MonitorParserConfiguration configuration)
+        {
+            SystemConfiguration saved = Initializator.SystemConfig;
+            Initializator.SystemConfig = SystemConfiguration.CreateDefault();
+            Initializator.SystemConfig.MonitorParserConfiguration = configuration;
+            try { return Parse(raw, options); }
+            finally { Initializator.SystemConfig = saved; }
+        }
 
         private static List<TraceMessage> Feed(Parser parser, RawTrace raw) =>
             raw.Frames.Select(frame => parser.NewRawMessage(frame, false)).ToList();
@@ -125,6 +144,53 @@ namespace iqToolCore.Tests.IoLink
         }
 
         [Fact]
+        public void EmptyFrameClosesThePendingMasterFrameOnce()
+        {
+            // An empty frame for the missing reply to F1, one after a complete pair, and a trigger
+            // frame after the last master frame of the recording.
+            List<List<byte>> frames = new RawTrace().M(0xF1, 0x3C).M(0xE1, 0x28).D(0x00, 0x2D).M(0xE2, 0x18)
+                .Trigger(TriggerEventType.Trigger0RisingEdge).Frames;
+            frames.Insert(1, new List<byte>());
+            frames.Insert(4, new List<byte>());
+            var parser = new Parser(ParseOptions.Create());
+            frames.ForEach(frame => parser.NewRawMessage(frame, false));
+            List<TraceMessage> messages = ((TraceMode)parser.StopTracing(false).TraceObjects[0]).Messages;
+
+            Assert.Equal(new byte[] { 0xF1, 0xE1, 0xE2 }, messages.Select(m => m.MasterMessage.DataBytes[0]));
+            Assert.Equal(new[] { true, false, true }, messages.Select(m => m.DeviceMessage == null));
+        }
+
+        [Fact]
+        public void ConfiguredODLengthIsTheOneTaken()
+        {
+            // Preoperate (type 1): the options say OD 8, the configuration OD 2, as the frames carry.
+            TraceObj trace = Parse(new RawTrace().M(0x20, 0x00, 0x9A).D(0x00).M(0xF1, 0x40).D(0x12, 0x34, 0x00),
+                ParseOptions.Create().ODLengthBytePreoper(8),
+                new MonitorParserConfiguration { ODLengthPreoper = MonitorParserConfiguration.ODDataSize.OD_2 });
+
+            TraceMessage m = ((TraceMode)trace.TraceObjects.Last()).Messages.Single();
+            Assert.Equal(IOLinkMode.Preoperate, m.mode);
+            Assert.Empty(m.Errors);
+            Assert.Equal(new byte[] { 0x12, 0x34 }, m.OD);
+        }
+
+        [Fact]
+        public void ConfiguredPDInLengthIsTheOneTaken()
+        {
+            // Operate (type 2, OD 1): the options say PD in 4, the configuration PD in 2, as the
+            // frames carry.
+            TraceObj trace = Parse(new RawTrace().M(0x20, 0x00, 0x99).D(0x00).M(0xF1, 0x80).D(0x00, 0xAB, 0xCD, 0x00),
+                ParseOptions.Create().PDInLengthByte(4).ODLengthByteOper(1),
+                new MonitorParserConfiguration { PDInLength = 2 });
+
+            TraceMessage m = ((TraceMode)trace.TraceObjects.Last()).Messages.Single();
+            Assert.Equal(IOLinkMode.Operate, m.mode);
+            Assert.Empty(m.Errors);
+            Assert.Equal(new byte[] { 0xAB, 0xCD }, m.PDIn);
+            Assert.Equal(new byte[] { 0x00 }, m.OD);
+        }
+
+        [Fact]
         public void InterleaveProcessDataIsCollectedPerDirection()
         {
             // Interleave (type 1, PD channel): PD out 4 bytes written 2 at a time, then PD in read.
@@ -143,9 +209,11 @@ namespace iqToolCore.Tests.IoLink
         public void InterleaveAddressPastProcessDataIsAnError()
         {
             var parser = new Parser(ParseOptions.Create().PDInLengthByte(4).PDOutLengthByte(4));
-            TraceMessage m = Feed(parser, new RawTrace().M(0x04, 0x40, 0x11, 0x22).D(0x00)).Last();
+            List<TraceMessage> m = Feed(parser, new RawTrace().M(0x04, 0x40, 0x11, 0x22).D(0x00).M(0x84, 0x40).D(0x33, 0x44, 0x00))
+                .Where(x => x != null).ToList();
 
-            Assert.Contains("PD Out address in interleave mode is out of range (check PD Out length)", m.Errors);
+            Assert.Contains("PD Out address in interleave mode is out of range (check PD Out length)", m[0].Errors);
+            Assert.Contains("PD In address in interleave mode is out of range (check PD In length)", m[1].Errors);
         }
 
         [Fact]
