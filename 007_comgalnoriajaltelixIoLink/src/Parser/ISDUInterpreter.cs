@@ -193,9 +193,13 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 
             String interpr = "";
             String rspInterpr = "";
-            // The subindex is looked up without a check; a value outside 1..5 throws
-            // KeyNotFoundException.
-            string ssi = DS_SubindexNames[(DS_Subindex)isdu.subIndex];
+            // A subindex without a name (0 or above 5) is shown as a plain ISDU.
+            string ssi;
+            if (!DS_SubindexNames.TryGetValue((DS_Subindex)isdu.subIndex, out ssi))
+            {
+                InterpretAsDefaultISDU(isdu);
+                return;
+            }
 
             _Header = "DS " + isdu.ReqType + " " +
                 ssi +

@@ -79,7 +79,14 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                         State = ISDUState.Idle;
                     }
                     break;
-                // ISDUNoService and ISDUAbort also fall here and are reported as unexpected.
+                // An abort ends the running transfer unparsed, so the next start-write begins a
+                // new one.
+                case MesType.ISDUAbort:
+                    if (State != ISDUState.Idle)
+                        ISDU.Errors.Add("ISDU has been aborted");
+                    State = ISDUState.Idle;
+                    break;
+                // ISDUNoService also falls here and is reported as unexpected.
                 default:
                     message.Errors.Add("Such message type is not expected.");
                     break;
@@ -194,15 +201,15 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                     return;
             }
 
-            // We should fetch data only for read in rep, because we already have data for write in req
+            // We should fetch data only for a positive read rsp, because we already have data for write in req
             int offset = ISDU.IsRspExtLength ? 2 : 1;
 
-            if (ISDU.ReqType == ISDUReqType.Read)
+            if (ISDU.DevSrv == DeviceService.ReadRspOk)
                 ISDU.data.AddRange(ISDU.RspBytes.GetRange(offset, ISDU.RspLength - offset - 1));
             ISDU.DataLength = ISDU.data.Count;
 
-            // Error responses carry a two-byte big-endian code directly after the service byte, so
-            // a data copy made before this step also contains those bytes.
+            // Error responses carry a two-byte big-endian code directly after the service byte
+            // instead of data.
             if (ISDU.DevSrv == DeviceService.WriteRspErr || ISDU.DevSrv == DeviceService.ReadRspErr)
             {
                 ISDU.errorCode = (UInt16)(ISDU.RspBytes[1] * 0x100 + ISDU.RspBytes[2]);
@@ -245,7 +252,7 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             {
                 ISDU.Errors.Add(ReqTypeToString(type) +
                                 " has wrong checksum: " + String.Format("{0:x2}", bytes[length - 1]) +
-                                ", should be: " + String.Format("{0:x2}", CalcCKS(bytes)));
+                                ", should be: " + String.Format("{0:x2}", CalcCKS(bytes) ^ bytes[length - 1]));
                 return false;
             }
             return true;

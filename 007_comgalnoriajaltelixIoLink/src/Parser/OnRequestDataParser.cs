@@ -49,16 +49,17 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 
 		private void UnfoldISDU(TraceMessage message)
 		{
-			// A non-ISDU message cuts a running ISDU short: the container is replaced in the
-			// earlier list by its messages, and its first message keeps a reference to it.
+			// A non-ISDU message cuts a running ISDU short: the container is replaced in place in
+			// the earlier list by its messages, and its first message keeps a reference to it.
 			if (message.OD == null || message.ch != MessageChannel.ISDU)
 			{
 				if (isduParser.State != ISDUState.Idle && isISDUFoldable)
 				{
 					isISDUFoldable = false;
 					((TraceMessage)isduParser.ISDU.TraceObjects[0]).ISDU = isduParser.ISDU;
-					prevTraceObjects.Remove(isduParser.ISDU);
-					prevTraceObjects.AddRange(isduParser.ISDU.TraceObjects);
+					int at = prevTraceObjects.IndexOf(isduParser.ISDU);
+					prevTraceObjects.RemoveAt(at);
+					prevTraceObjects.InsertRange(at, isduParser.ISDU.TraceObjects);
 					isduParser.ISDU.TraceObjects = null;
 				}
 			}
@@ -177,8 +178,9 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 			{
 				isEventFoldable = false;
 				((TraceMessage)eventParser.EventBuffer.TraceObjects[0]).EventBuffer = eventParser.EventBuffer;
-				prevTraceObjects.Remove(eventParser.EventBuffer);
-				prevTraceObjects.AddRange(eventParser.EventBuffer.TraceObjects);
+				int at = prevTraceObjects.IndexOf(eventParser.EventBuffer);
+				prevTraceObjects.RemoveAt(at);
+				prevTraceObjects.InsertRange(at, eventParser.EventBuffer.TraceObjects);
 				eventParser.EventBuffer.TraceObjects = null;
 			}
 		}

@@ -88,9 +88,10 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             progress.Init("Save xml trace...", 1);
 
             XmlSerializer serializer = new XmlSerializer(typeof(TraceObj));
-            TextWriter textWriter = new StreamWriter(path);
-            serializer.Serialize(textWriter, trace);
-            textWriter.Close();
+            using (TextWriter textWriter = new StreamWriter(path))
+            {
+                serializer.Serialize(textWriter, trace);
+            }
 
             progress.Next("");
         }
@@ -100,9 +101,11 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             progress.Init("Load xml trace...", 1);
 
             XmlSerializer deserializer = new XmlSerializer(typeof(TraceObj));
-            TextReader textReader = new StreamReader(path);
-            TraceObj traceObj = (TraceObj)deserializer.Deserialize(textReader);
-            textReader.Close();
+            TraceObj traceObj;
+            using (TextReader textReader = new StreamReader(path))
+            {
+                traceObj = (TraceObj)deserializer.Deserialize(textReader);
+            }
 
             progress.Next("");
 
@@ -112,17 +115,20 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         public static void SaveSegmentToXML(TraceSegment segment, string path)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(TraceSegment));
-            TextWriter textWriter = new StreamWriter(path);
-            serializer.Serialize(textWriter, segment);
-            textWriter.Close();
+            using (TextWriter textWriter = new StreamWriter(path))
+            {
+                serializer.Serialize(textWriter, segment);
+            }
         }
 
         public static TraceSegment LoadSegmentFromXML(string path)
         {
             XmlSerializer deserializer = new XmlSerializer(typeof(TraceSegment));
-            TextReader textReader = new StreamReader(path);
-            TraceSegment segment = (TraceSegment)deserializer.Deserialize(textReader);
-            textReader.Close();
+            TraceSegment segment;
+            using (TextReader textReader = new StreamReader(path))
+            {
+                segment = (TraceSegment)deserializer.Deserialize(textReader);
+            }
             return segment;
         }
     }
