@@ -355,16 +355,17 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
                 return;
             }
 
-            // Only one OD request can be outstanding at a time; a second one is rejected with
-            // error code 0 instead of being queued.
-            if (_currentOdRequest != ODRequestType.None)
+            lock (_syncObj)
+            {
+                // Only one OD request can be outstanding at a time; a second one is rejected with
+                // error code 0 instead of being queued. The check holds the lock, so two requests
+                // at once cannot both pass it.
+                if (_currentOdRequest != ODRequestType.None)
                 {
                     ODReadErrRsp?.Invoke(0, "OD Read request failed, OD request is already pending");
                     return;
                 }
 
-            lock (_syncObj)
-            {
                 // The request is sent before the pending state and timeout are set; if sending
                 // throws, nothing is marked pending.
                 StartODRead(index, subIndex);
@@ -386,23 +387,23 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
                 return;
             }
 
-            if (_currentOdRequest != ODRequestType.None)
+            lock (_syncObj)
+            {
+                if (_currentOdRequest != ODRequestType.None)
                 {
                     ODWriteErrRsp?.Invoke(0, "OD Write request failed, OD request is already pending");
                     return;
                 }
 
-            // Writing 0x98 or 0x99 to index 0, subindex 1 is how PDOutControlReq sets PD out
-            // validity; it is refused here so that validity changes go through the path that arms
-            // the PD out control timeout.
-            if (index == 0x0 && subIndex == 0x1 && (data[0] == 0x98 || data[0] == 0x99))
+                // Writing 0x98 or 0x99 to index 0, subindex 1 is how PDOutControlReq sets PD out
+                // validity; it is refused here so that validity changes go through the path that
+                // arms the PD out control timeout.
+                if (index == 0x0 && subIndex == 0x1 && (data[0] == 0x98 || data[0] == 0x99))
                 {
                     ODWriteErrRsp?.Invoke(0, "To set PD out validity (PD out control) use IsPDOutValid property");
                     return;
                 }
 
-            lock (_syncObj)
-            {
                 StartODWrite(index, subIndex, data);
                 _currentOdRequest = ODRequestType.ODWrite;
                 _odTimeoutTimer.Enabled = true;
@@ -498,6 +499,11 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             lock (_syncObj)
             {
                 newIQMstStatus = GetStatus(newPDIn);
+                // GetStatus returns null once the instance is disposed.
+                if (newIQMstStatus == null)
+                {
+                    return;
+                }
 
                 // handling of OD-Read end
                 if (_currentOdRequest != ODRequestType.None &&
@@ -819,13 +825,20 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             }
 
             // The timer is stopped while a poll runs so that a slow exchange cannot overlap the
-            // next tick, and it is restarted only if the link is still up.
+            // next tick, and it is restarted, also after a failed poll, only if the link is still
+            // up and the instance is not disposed.
             _statusTimer.Enabled = false;
-            IQMstStatusHandler();
-            //Make sure we haven't been disconnected during handleing. Then we don't want to start again.
-            if (_gadgetCommunication.IsConnected)
+            try
             {
-                _statusTimer.Enabled = true;
+                IQMstStatusHandler();
+            }
+            finally
+            {
+                //Make sure we haven't been disconnected during handleing. Then we don't want to start again.
+                if (_gadgetCommunication.IsConnected && !IsDisposed)
+                {
+                    _statusTimer.Enabled = true;
+                }
             }
         }
 

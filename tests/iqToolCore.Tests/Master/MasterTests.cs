@@ -90,6 +90,18 @@ namespace iqToolCore.Tests.Master
         }
 
         [Fact]
+        public void DataStorageActiveWithoutUploadOrDownloadIsWrittenDisabled()
+        {
+            using StandIn standIn = new StandIn();
+            standIn.Connect();
+            // Activation enabled (0) while upload and download stay disabled.
+            standIn.Server.State.Handle(0, 0x02, new byte[] { 60, 0 });
+
+            Assert.Equal(DataStorageIoLinkStates.Disabled, GadgetManager.ReadPortConfiguration().DataStorage.DSState);
+            Assert.Equal(new byte[] { 0, 1 }, standIn.Server.State.Handle(0, 0x01, new byte[] { 60 }));
+        }
+
+        [Fact]
         public void SetPortModeRaisesStateChangeFromOldToNewState()
         {
             using StandIn standIn = new StandIn();
@@ -103,6 +115,22 @@ namespace iqToolCore.Tests.Master
             Assert.True(SpinWait.SpinUntil(() => changes.Count > 0, WaitMS));
             Assert.Equal((PortOperatingModeIOL.Operate, PortOperatingModeIOL.Preoperate), changes.First());
             Assert.Equal(PortOperatingModeIOL.Preoperate, master.PortState);
+        }
+
+        [Fact]
+        public void StatusPollingGoesOnAfterARefusedPoll()
+        {
+            using StandIn standIn = new StandIn();
+            IMasterIOL master = standIn.Connect().MasterIOL;
+            Assert.True(SpinWait.SpinUntil(() => master.PortState == PortOperatingModeIOL.Operate, WaitMS));
+
+            // In monitor mode (4) the gadget refuses the status request; then back to master mode (1).
+            standIn.Server.State.Handle(0, 0x02, new byte[] { 1, 4 });
+            Thread.Sleep(300);
+            standIn.Server.State.Handle(0, 0x02, new byte[] { 1, 1 });
+            master.SetPortMode(PortOperatingModeIOL.Preoperate);
+
+            Assert.True(SpinWait.SpinUntil(() => master.PortState == PortOperatingModeIOL.Preoperate, WaitMS));
         }
 
         [Fact]

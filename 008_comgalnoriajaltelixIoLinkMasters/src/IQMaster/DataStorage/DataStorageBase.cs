@@ -138,6 +138,9 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.DataStorage
                         if (!isDownload && !isUpload)
                         {
                             ActiveLogger.Error(_currentModule, "Data storage configured incorrectly and will be cleared");
+                            // DSState still holds its default, Disabled, for which UpdateState
+                            // writes nothing; the gadget is active, so that is not its state.
+                            DSState = DataStorageIoLinkStates.Backup;
                             UpdateState(DataStorageIoLinkStates.Disabled);
                         }
                         else
