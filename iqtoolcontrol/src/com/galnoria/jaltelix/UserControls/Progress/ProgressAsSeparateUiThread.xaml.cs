@@ -29,7 +29,7 @@ namespace com.galnoria.jaltelix.UserControls.Progress
 
                 _progressWindow = new ProgressWindow();
 
-                _progressWindow.Closed += (sender2, e2) =>
+                _progressWindow.Closed += (sender, e) =>
                 {
                     _progressWindow.Dispatcher.InvokeShutdown();
                     Dispatcher.CurrentDispatcher.InvokeShutdown();
