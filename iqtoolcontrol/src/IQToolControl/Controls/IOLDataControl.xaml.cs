@@ -161,12 +161,12 @@ namespace IQToolControl.Controls
                 TypeComboBox.IsEnabled = iolData.IsEnabled;
 
                 iolData.Type = (IOLDataType) TypeComboBox.SelectedItem;
-                string tmpText = iolData.StringData;
+                string dataText = iolData.StringData;
 
                 // On error the box keeps the user's text instead of replacing it.
                 if (!iolData.IsError)
                 {
-                    DataTextBox.Text = tmpText;
+                    DataTextBox.Text = dataText;
                 }
 
                 CheckAndShowInputError("can not show as " + ((IOLDataType) TypeComboBox.SelectedItem));        
