@@ -114,7 +114,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQGenericDevice
 
         void RemoveAllISDU();
 
-        void SendEventReq(IOLEvent Event);
+        void SendEventReq(IOLEvent iolEvent);
 
         void SetISDUValue(ushort index, byte subindex, List<byte> value);
 
