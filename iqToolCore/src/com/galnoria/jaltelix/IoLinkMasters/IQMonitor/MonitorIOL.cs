@@ -68,7 +68,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMonitor
                 catch (Exception e)
                 {
                     // A second failure is only logged and Stop returns normally.
-                    ActiveLogger.UILogger.Error(ModuleName.GadgetCommunication, $"Failed stop monitor", e);
+                    ActiveLogger.UILogger.Error(ModuleName.GadgetCommunication, "Failed stop monitor", e);
                 }
             }
         }
