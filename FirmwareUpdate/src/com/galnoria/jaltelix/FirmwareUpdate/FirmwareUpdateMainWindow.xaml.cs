@@ -62,12 +62,12 @@ namespace com.galnoria.jaltelix.FirmwareUpdate
          ConnectButton.IsChecked = _mainWindowViewModel.IsConnected;
          if (_mainWindowViewModel.IsConnected)
          {
-            string ErrorString;
-            if (!_mainWindowViewModel.CheckUpdateCompability(out ErrorString))
+            string errorMessage;
+            if (!_mainWindowViewModel.CheckUpdateCompability(out errorMessage))
             {
                // Throwing inside the action sends the compatibility message through the same
                // UIAction error handling as the other UI actions, under this title.
-               Action action = () => { throw new Exception(ErrorString); };
+               Action action = () => { throw new Exception(errorMessage); };
 
                PropertyHelper.UIAction(this, "Firmware update is not possible", action);
             }
@@ -80,11 +80,11 @@ namespace com.galnoria.jaltelix.FirmwareUpdate
 
       private void settingButton_Click(object sender, RoutedEventArgs e)
       {
-         IQToolControl.Windows.SettingsWindow setingsWindow = new IQToolControl.Windows.SettingsWindow(_mainWindowViewModel.GadgetConnectionConfig);
-         setingsWindow.Owner = this;
-         if (setingsWindow.ShowDialog() == true)
+         IQToolControl.Windows.SettingsWindow settingsWindow = new IQToolControl.Windows.SettingsWindow(_mainWindowViewModel.GadgetConnectionConfig);
+         settingsWindow.Owner = this;
+         if (settingsWindow.ShowDialog() == true)
          {
-            Action action = () => { _mainWindowViewModel.GadgetConnectionConfig = (GadgetConnectionConfiguration)setingsWindow.GadgetConnectionConfiguration.Clone(); };
+            Action action = () => { _mainWindowViewModel.GadgetConnectionConfig = (GadgetConnectionConfiguration)settingsWindow.GadgetConnectionConfiguration.Clone(); };
             PropertyHelper.UIAction(this, "Cannot save parameters", action);
          }
          // Opening settings can change the connection, so the toggle is synced with the active
