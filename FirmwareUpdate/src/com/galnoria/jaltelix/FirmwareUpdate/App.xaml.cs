@@ -47,12 +47,12 @@ namespace com.galnoria.jaltelix.FirmwareUpdate
         {
             System.Collections.Generic.Dictionary<string, Assembly> assembliesDictionary = new Dictionary<string, Assembly>();
 
-            Assembly a = Assembly.GetExecutingAssembly();
+            Assembly assembly = Assembly.GetExecutingAssembly();
 
             //firstly we fill dictionary with resource dll (unfortunately resources must be names .dll and not .dIL because PBT command is not allowing that)
-            foreach (var resourceName in a.GetManifestResourceNames().Where(resource => resource.EndsWith(".dll")))
+            foreach (var resourceName in assembly.GetManifestResourceNames().Where(resource => resource.EndsWith(".dll")))
             {
-                using (var stream = a.GetManifestResourceStream(resourceName))
+                using (var stream = assembly.GetManifestResourceStream(resourceName))
                 {
                     if (stream == null)
                     {
