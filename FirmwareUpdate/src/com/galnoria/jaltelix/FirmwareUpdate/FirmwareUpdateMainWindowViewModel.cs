@@ -314,12 +314,7 @@ namespace com.galnoria.jaltelix.FirmwareUpdate
             }
             else
             {
-               string retVal = "ID:" + ConnectedDeviceString + "; SN:" + SerialNumberString + "; FW:" + FirmwareVersionString + ";";
-               string iq2Version = string.Empty;
-
-
-
-               return retVal + iq2Version;
+               return "ID:" + ConnectedDeviceString + "; SN:" + SerialNumberString + "; FW:" + FirmwareVersionString + ";";
             }
          }
       }
@@ -452,8 +447,7 @@ namespace com.galnoria.jaltelix.FirmwareUpdate
          // Clearing first lets a repeated call rebuild the map instead of duplicating entries.
          _firmwareDataDictionary.Clear();
          System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
-         var resourceName = assembly.GetManifestResourceNames();
-         foreach (String actResource in resourceName)
+         foreach (String actResource in assembly.GetManifestResourceNames())
          {
             ActiveLogger.Trace(ModuleName.Common, "resource found: " + actResource);
             // The extension match ignores case, so ".BIN" resources are read too.
