@@ -46,7 +46,7 @@ namespace com.galnoria.jaltelix.FirmwareUpdate
             Application.Current.Dispatcher.Invoke(() =>
             {
                 // The percent maps directly onto the bar, whose XAML range is 0 to 100.
-                _progressBar.Value =((double)percentProcessed);
+                _progressBar.Value = percentProcessed;
                 // The event is raised on the UI thread, so handlers may set bound properties
                 // directly.
                 ProcessDataChanged?.Invoke(percentProcessed);
