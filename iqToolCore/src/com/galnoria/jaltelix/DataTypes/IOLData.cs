@@ -24,7 +24,7 @@ namespace com.galnoria.jaltelix.DataTypes
         /// The value 0 is hexar, so a new instance formats as colon-separated hex until Type is
         /// set.
         /// </summary>
-        private IOLDataType type = 0;
+        private IOLDataType type = IOLDataType.hexar;
         public bool IsEnabled = true;
         public bool IsReadonly = false;
 
@@ -90,10 +90,10 @@ namespace com.galnoria.jaltelix.DataTypes
         }
 
         /// <summary>
-        /// Converts Data, boxed as the type that matches the given type, into bytes. Changed is not
+        /// Converts value, boxed as the type that matches the given type, into bytes. Changed is not
         /// raised here.
         /// </summary>
-        public void SetData(IOLDataType type, object Data)
+        public void SetData(IOLDataType type, object value)
         {
             isError = false;
             var result = new List<byte>();
@@ -106,10 +106,10 @@ namespace com.galnoria.jaltelix.DataTypes
                     case IOLDataType.arr:
                     case IOLDataType.hex:
                         // The caller's list is kept as is, so later edits to it change this value.
-                        result = (List<byte>)Data;
+                        result = (List<byte>)value;
                         break;
                     case IOLDataType.str:
-                        string text = (string)Data;
+                        string text = (string)value;
                         foreach (char l in text)
                         {
                             // Keeps only the low 8 bits of each char, so characters above U+00FF
@@ -118,37 +118,37 @@ namespace com.galnoria.jaltelix.DataTypes
                         }
                         break;
                     case IOLDataType.bin:
-                        result = ((BitArray)Data).ToByteArray();
+                        result = ((BitArray)value).ToByteArray();
                         break;
                     case IOLDataType.Bool:
                         // True is stored as 0xFF. GetData reads any non-zero byte as true.
-                        result.Add((bool)Data ? (byte)0xFF : (byte)0x00);
+                        result.Add((bool)value ? (byte)0xFF : (byte)0x00);
                         break;
                     case IOLDataType.uint8:
-                        result.Add((byte)Data);
+                        result.Add((byte)value);
                         break;
                     case IOLDataType.int8:
-                        result.Add((byte)(sbyte)Data);
+                        result.Add((byte)(sbyte)value);
                         break;
                     case IOLDataType.uint16:
                         // Reversal gives big-endian order on a little-endian host. Example: 0x1234
                         // becomes 12 34.
-                        result.AddRange(BitConverter.GetBytes((UInt16)Data).Reverse());
+                        result.AddRange(BitConverter.GetBytes((UInt16)value).Reverse());
                         break;
                     case IOLDataType.int16:
-                        result.AddRange(BitConverter.GetBytes((Int16)Data).Reverse());
+                        result.AddRange(BitConverter.GetBytes((Int16)value).Reverse());
                         break;
                     case IOLDataType.uint32:
-                        result.AddRange(BitConverter.GetBytes((UInt32)Data).Reverse());
+                        result.AddRange(BitConverter.GetBytes((UInt32)value).Reverse());
                         break;
                     case IOLDataType.int32:
-                        result.AddRange(BitConverter.GetBytes((Int32)Data).Reverse());
+                        result.AddRange(BitConverter.GetBytes((Int32)value).Reverse());
                         break;
                     case IOLDataType.uint64:
-                        result.AddRange(BitConverter.GetBytes((UInt64)Data).Reverse());
+                        result.AddRange(BitConverter.GetBytes((UInt64)value).Reverse());
                         break;
                     case IOLDataType.int64:
-                        result.AddRange(BitConverter.GetBytes((Int64)Data).Reverse());
+                        result.AddRange(BitConverter.GetBytes((Int64)value).Reverse());
                         break;
                 }
 
@@ -162,7 +162,7 @@ namespace com.galnoria.jaltelix.DataTypes
                         int missing = fixedByteLength - result.Count;
                         for (int i = 0; i < missing; i++)
                         {
-                            result.Insert(type == IOLDataType.str ? result.Count : 0, (byte)0x00);
+                            result.Insert(type == IOLDataType.str ? result.Count : 0, 0x00);
                         }
                     }
                 }
@@ -187,17 +187,17 @@ namespace com.galnoria.jaltelix.DataTypes
         /// An empty string clears the data for every type, ignoring FixedByteLength and setting no
         /// error.
         /// </summary>
-        public void SetDataFromString(IOLDataType type, string DataString)
+        public void SetDataFromString(IOLDataType type, string dataString)
         {
             isError = false;
 
-            if (DataString == "")
+            if (dataString == "")
             {
                 data = new List<byte>();
                 return;
             }
 
-            object Data = null;
+            object value = null;
             try
             {
                 switch (type)
@@ -205,40 +205,40 @@ namespace com.galnoria.jaltelix.DataTypes
                     case IOLDataType.hexar:
                     case IOLDataType.arr:
                     case IOLDataType.hex:
-                        Data = StringToByteList(DataString, type);
+                        value = StringToByteList(dataString, type);
                         break;
                     case IOLDataType.bin:
-                        Data = StringToBitArray(DataString);
+                        value = StringToBitArray(dataString);
                         break;
                     case IOLDataType.str:
-                        Data = DataString;
+                        value = dataString;
                         break;
                     case IOLDataType.Bool:
-                        Data = bool.Parse(DataString);
+                        value = bool.Parse(dataString);
                         break;
                     case IOLDataType.int8:
-                        Data = sbyte.Parse(DataString);
+                        value = sbyte.Parse(dataString);
                         break;
                     case IOLDataType.uint8:
-                        Data = byte.Parse(DataString);
+                        value = byte.Parse(dataString);
                         break;
                     case IOLDataType.int16:
-                        Data = Int16.Parse(DataString);
+                        value = Int16.Parse(dataString);
                         break;
                     case IOLDataType.uint16:
-                        Data = UInt16.Parse(DataString);
+                        value = UInt16.Parse(dataString);
                         break;
                     case IOLDataType.int32:
-                        Data = Int32.Parse(DataString);
+                        value = Int32.Parse(dataString);
                         break;
                     case IOLDataType.uint32:
-                        Data = UInt32.Parse(DataString);
+                        value = UInt32.Parse(dataString);
                         break;
                     case IOLDataType.int64:
-                        Data = Int64.Parse(DataString);
+                        value = Int64.Parse(dataString);
                         break;
                     case IOLDataType.uint64:
-                        Data = UInt64.Parse(DataString);
+                        value = UInt64.Parse(dataString);
                         break;
                 }
             }
@@ -246,9 +246,9 @@ namespace com.galnoria.jaltelix.DataTypes
             {
                 isError = true;
             }
-            // SetData still runs after a parse failure. It resets isError, and the null Data then
+            // SetData still runs after a parse failure. It resets isError, and the null value then
             // fails its cast or null check, so the error is set again.
-            SetData(type, Data);
+            SetData(type, value);
         }
 
         public object GetData(IOLDataType type)
@@ -278,30 +278,30 @@ namespace com.galnoria.jaltelix.DataTypes
                     case IOLDataType.int8:
                         return (sbyte)data[0];
                     case IOLDataType.uint16:
-                        List<byte> D2 = new List<byte>(data);
+                        List<byte> uint16Bytes = new List<byte>(data);
                         // Undoes the big-endian storage before the host-order BitConverter read.
-                        D2.Reverse();
-                        return BitConverter.ToUInt16(D2.ToArray(), 0);
+                        uint16Bytes.Reverse();
+                        return BitConverter.ToUInt16(uint16Bytes.ToArray(), 0);
                     case IOLDataType.int16:
-                        List<byte> D3 = new List<byte>(data);
-                        D3.Reverse();
-                        return BitConverter.ToInt16(D3.ToArray(), 0);
+                        List<byte> int16Bytes = new List<byte>(data);
+                        int16Bytes.Reverse();
+                        return BitConverter.ToInt16(int16Bytes.ToArray(), 0);
                     case IOLDataType.uint32:
-                        List<byte> D4 = new List<byte>(data);
-                        D4.Reverse();
-                        return BitConverter.ToUInt32(D4.ToArray(), 0);
+                        List<byte> uint32Bytes = new List<byte>(data);
+                        uint32Bytes.Reverse();
+                        return BitConverter.ToUInt32(uint32Bytes.ToArray(), 0);
                     case IOLDataType.int32:
-                        List<byte> D5 = new List<byte>(data);
-                        D5.Reverse();
-                        return BitConverter.ToInt32(D5.ToArray(), 0);
+                        List<byte> int32Bytes = new List<byte>(data);
+                        int32Bytes.Reverse();
+                        return BitConverter.ToInt32(int32Bytes.ToArray(), 0);
                     case IOLDataType.uint64:
-                        List<byte> D6 = new List<byte>(data);
-                        D6.Reverse();
-                        return BitConverter.ToUInt64(D6.ToArray(), 0);
+                        List<byte> uint64Bytes = new List<byte>(data);
+                        uint64Bytes.Reverse();
+                        return BitConverter.ToUInt64(uint64Bytes.ToArray(), 0);
                     case IOLDataType.int64:
-                        List<byte> D7 = new List<byte>(data);
-                        D7.Reverse();
-                        return BitConverter.ToInt64(D7.ToArray(), 0);
+                        List<byte> int64Bytes = new List<byte>(data);
+                        int64Bytes.Reverse();
+                        return BitConverter.ToInt64(int64Bytes.ToArray(), 0);
                     case IOLDataType.str:
                         string value = "";
                         // Text ends at the first 0x00. A trailing terminator is removed for the
@@ -496,7 +496,7 @@ namespace com.galnoria.jaltelix.DataTypes
         public static string BitArrayToString(BitArray bits)
         {
             // Keys are lowercase because the "x2" format below emits lowercase digits.
-            var Hex_Bin = new Dictionary<char, string> {
+            var hexToBin = new Dictionary<char, string> {
                 { '0', "0000" }, { '1', "0001" }, { '2', "0010" }, { '3', "0011" },
                 { '4', "0100" }, { '5', "0101" }, { '6', "0110" }, { '7', "0111" },
                 { '8', "1000" }, { '9', "1001" }, { 'a', "1010" }, { 'b', "1011" },
@@ -506,8 +506,8 @@ namespace com.galnoria.jaltelix.DataTypes
             string result = "";
             foreach (byte b in bits.ToByteArray())
             {
-                string hex_val = string.Format("{0:x2}", b);
-                result += Hex_Bin[hex_val.ToCharArray()[0]] + Hex_Bin[hex_val.ToCharArray()[1]] + ":";
+                string hexValue = string.Format("{0:x2}", b);
+                result += hexToBin[hexValue.ToCharArray()[0]] + hexToBin[hexValue.ToCharArray()[1]] + ":";
             }
 
             if (result != "")
