@@ -92,7 +92,7 @@ namespace com.galnoria.jaltelix.DataTypes
         /// bytes software variant, 1 customer-specific byte.
         /// </summary>
         private const int HardwareVersionLength = 2;
-        private const int SerialNumerLength = 8;
+        private const int SerialNumberLength = 8;
         private const int ReservedBytesFirstLength = 8;
         private const int SupportedModeLength = 2;
         private const int SoftwareVariantLength = 2;
@@ -338,10 +338,10 @@ namespace com.galnoria.jaltelix.DataTypes
 
             // The serial number arrives most significant byte first. Reversing suits
             // BitConverter's little-endian read, e.g. 00 00 00 00 00 00 01 02 gives 258.
-            _serialNumber = BitConverter.ToUInt64(bytes.GetRange(0, SerialNumerLength).Reverse().ToArray(), 0);
+            _serialNumber = BitConverter.ToUInt64(bytes.GetRange(0, SerialNumberLength).Reverse().ToArray(), 0);
             // Drops the serial number and the 8 reserved bytes in one step, 18 bytes in total with
             // the version.
-            bytes.RemoveRange(0, SerialNumerLength + ReservedBytesFirstLength);
+            bytes.RemoveRange(0, SerialNumberLength + ReservedBytesFirstLength);
 
             // Low byte first, e.g. bytes 11 02 give 0x0211, which is RS232, Master and EMC.
             ushort supportMode = bytes[0];
@@ -380,23 +380,22 @@ namespace com.galnoria.jaltelix.DataTypes
             bytes.AddRange(BitConverter.GetBytes(_serialNumber).Reverse());
 
             // Eight zero bytes fill the reserved block that FromBytes skips.
-            bytes.AddRange(IOLDataTypeExtensions.CreateEmptyByteArray(8, 0));
+            bytes.AddRange(IOLDataTypeExtensions.CreateEmptyByteArray(ReservedBytesFirstLength, 0));
             // Only the bits FromBytes maps are set here; TGA, FD and the reserved bits are always
             // zero.
-            IList<byte> sm = ((ushort)((HasRS232 ? SupportedMode.RS232 : SupportedMode.Empty) |
+            IList<byte> supportedModes = ((ushort)((HasRS232 ? SupportedMode.RS232 : SupportedMode.Empty) |
                                 (HasUSB ? SupportedMode.USB : SupportedMode.Empty) |
                                 (HasEthernet ? SupportedMode.Ethernet : SupportedMode.Empty) |
                                 (IsIOLMaster ? SupportedMode.Master : SupportedMode.Empty) |
                                 (IsIOLMonitor ? SupportedMode.Monitor : SupportedMode.Empty) |
                                 (IsGenericDevice ? SupportedMode.Device : SupportedMode.Empty) |
                                 (IsEMCTester ? SupportedMode.EMC : SupportedMode.Empty))).AsByteList();
-            bytes.AddRange(sm);
+            bytes.AddRange(supportedModes);
 
             // Always two bytes: the default, the setter and FromBytes each store exactly two.
             bytes.AddRange(_softwareVariant);
 
-            byte cust = (byte)((HasTrigger ? CustomerSpecific.Trigger : CustomerSpecific.Empty));
-            bytes.Add(cust);
+            bytes.Add((byte)(HasTrigger ? CustomerSpecific.Trigger : CustomerSpecific.Empty));
 
             // Trailing zero byte after the customer byte; FromBytes does not read it.
             bytes.Add(0);
