@@ -36,13 +36,13 @@ namespace IQToolCore.IQComm
         /// <summary>
         /// Initializes a new instance of the <see cref="IQCommAppException" /> class.
         /// </summary>
-        /// <param name="_ErrCode">The error code</param>
-        public IQCommAppException(ErrorCode _ErrCode)
-            : base(ErrorMessages[_ErrCode])
+        /// <param name="errorCode">The error code</param>
+        public IQCommAppException(ErrorCode errorCode)
+            : base(ErrorMessages[errorCode])
         {
             // The message came from ErrorMessages in the base call. A new ErrorCode needs an entry
             // there, or constructing the exception with it throws KeyNotFoundException.
-            ErrCode = _ErrCode;
+            ErrCode = errorCode;
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace com.galnoria.jaltelix.DataTypes
     /// <summary>
     /// Receives an error code and its message text.
     /// </summary>
-    public delegate void ErrRspHandler(UInt16 ErrCode, string ErrMessage);
+    public delegate void ErrRspHandler(UInt16 errorCode, string errorMessage);
     /// <summary>
     /// Converts a T1 value into a T2.
     /// </summary>
