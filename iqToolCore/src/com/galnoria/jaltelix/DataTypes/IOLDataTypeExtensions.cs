@@ -97,13 +97,13 @@ namespace com.galnoria.jaltelix.DataTypes
             if (source == null || action == null)
                 return null;
 
-            var temp = new List<T2>();
+            var result = new List<T2>();
             foreach (T1 item in source)
             {
-                temp.Add(action(item));
+                result.Add(action(item));
             }
 
-            return temp;
+            return result;
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             // checked here at run time.
             ExceptionalVerify.True(enumValue is Enum, "ParameterAttributeHelper: wrong generic type");
 
-            ParameterSizeAttribute attr = ((object)enumValue as Enum).GetAttribute<ParameterSizeAttribute>();
+            ParameterSizeAttribute attr = (enumValue as Enum).GetAttribute<ParameterSizeAttribute>();
             // An enum field without ParameterSizeAttribute is rejected here instead of yielding a
             // default size.
             ExceptionalVerify.NullArgument(attr, "ParameterAttributeHelper: GetSize: ParameterSizeAttribute");
@@ -41,7 +41,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             // Same run-time enum check as in GetSize.
             ExceptionalVerify.True(enumValue is Enum, "ParameterAttributeHelper: wrong generic type");
 
-            ParameterAccessAttribute attr = ((object)enumValue as Enum).GetAttribute<ParameterAccessAttribute>();
+            ParameterAccessAttribute attr = (enumValue as Enum).GetAttribute<ParameterAccessAttribute>();
             // A field lacking ParameterAccessAttribute is rejected; no default access is assumed.
             ExceptionalVerify.NullArgument(attr, "ParameterAttributeHelper: GetAccessModifier: ParameterAccessAttribute");
 
