@@ -639,9 +639,9 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             {
                 _odTimeoutTimer.Enabled = false;
             }
-            if (_pdOutCnrtlTimeoutTimer != null)
+            if (_pdOutControlTimeoutTimer != null)
             {
-                _pdOutCnrtlTimeoutTimer.Enabled = false;
+                _pdOutControlTimeoutTimer.Enabled = false;
             }
             if (_setPdOutTimeoutTimer != null)
             {
@@ -649,7 +649,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             }
         }
 
-        private void InitTimers(int StatusTimerTickMS, int TimeoutTimerTickMS)
+        private void InitTimers(int statusTimerTickMS, int timeoutTimerTickMS)
         {
             //Status timer
             if (_statusTimer == null)
@@ -659,7 +659,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             }
             // Disabling before setting the interval makes the new period apply from the restart.
             _statusTimer.Enabled = false;
-            _statusTimer.Interval = StatusTimerTickMS;
+            _statusTimer.Interval = statusTimerTickMS;
             _statusTimer.Enabled = true;
 
             //Timer for TFBD
@@ -678,7 +678,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
                 _setOperModeTimeoutTimer.Elapsed += OnSetOperModeTimeoutEvent;
             }
             _setOperModeTimeoutTimer.Enabled = false;
-            _setOperModeTimeoutTimer.Interval = TimeoutTimerTickMS;
+            _setOperModeTimeoutTimer.Interval = timeoutTimerTickMS;
 
             if (_odTimeoutTimer == null)
             {
@@ -686,15 +686,15 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
                 _odTimeoutTimer.Elapsed += OnODTimeoutEvent;
             }
             _odTimeoutTimer.Enabled = false;
-            _odTimeoutTimer.Interval = TimeoutTimerTickMS;
+            _odTimeoutTimer.Interval = timeoutTimerTickMS;
 
-            if (_pdOutCnrtlTimeoutTimer == null)
+            if (_pdOutControlTimeoutTimer == null)
             {
-                _pdOutCnrtlTimeoutTimer = new Timer();
-                _pdOutCnrtlTimeoutTimer.Elapsed += OnPDOutCnrtlTimeoutEvent;
+                _pdOutControlTimeoutTimer = new Timer();
+                _pdOutControlTimeoutTimer.Elapsed += OnPDOutControlTimeoutEvent;
             }
-            _pdOutCnrtlTimeoutTimer.Enabled = false;
-            _pdOutCnrtlTimeoutTimer.Interval = TimeoutTimerTickMS;
+            _pdOutControlTimeoutTimer.Enabled = false;
+            _pdOutControlTimeoutTimer.Interval = timeoutTimerTickMS;
 
             if (_setPdOutTimeoutTimer == null)
             {
@@ -702,7 +702,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
                 _setPdOutTimeoutTimer.Elapsed += OnSetPDOutTimeoutEvent;
             }
             _setPdOutTimeoutTimer.Enabled = false;
-            _setPdOutTimeoutTimer.Interval = TimeoutTimerTickMS;
+            _setPdOutTimeoutTimer.Interval = timeoutTimerTickMS;
         }
 
         private void IOLinkStateHandler(IQMstStatus newIQMstStatus)
@@ -729,7 +729,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
 
                     // reset state data
                     _odTimeoutTimer.Enabled = false;
-                    _pdOutCnrtlTimeoutTimer.Enabled = false;
+                    _pdOutControlTimeoutTimer.Enabled = false;
                     _setPdOutTimeoutTimer.Enabled = false;
 
                     if (!_iqMstStatus.state.IsCommunicatingState())
@@ -769,7 +769,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             }
         }
         
-        private void OnPDOutCnrtlTimeoutEvent(object source, ElapsedEventArgs e)
+        private void OnPDOutControlTimeoutEvent(object source, ElapsedEventArgs e)
         {
             ushort errorCode = 0;
             // The flag is checked before the lock, so a response handled at the same moment means
@@ -778,7 +778,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             {
                 lock (_syncObj)
                 {
-                    _pdOutCnrtlTimeoutTimer.Enabled = false;
+                    _pdOutControlTimeoutTimer.Enabled = false;
                     _isPdOutControlReq = false;
                 }
                 PDOutControlErrRsp?.Invoke(
@@ -878,7 +878,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
                 // of the PD out invalid flag in the next status poll.
                 StartODWrite(0, 1, new List<byte> { (byte)(isPDOutValid ? 0x98 : 0x99) });
                 _isPdOutControlReq = true;
-                _pdOutCnrtlTimeoutTimer.Enabled = true;
+                _pdOutControlTimeoutTimer.Enabled = true;
             }
         }
 
@@ -902,7 +902,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             // handling of PD out invalid flag
             if (_iqMstStatus.isPDOutInvalid != newIQMstStatus.isPDOutInvalid)
             {
-                _pdOutCnrtlTimeoutTimer.Enabled = false;
+                _pdOutControlTimeoutTimer.Enabled = false;
                 _isPdOutControlReq = false;
                 _iqMstStatus.isPDOutInvalid = newIQMstStatus.isPDOutInvalid;
                 PDOutValidChanged?.Invoke();
@@ -964,12 +964,12 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
                 $"StartODRead: idx={index}, subidx={subIndex}");
             // The index goes low byte first and the subindex follows, so index 0x1234 with
             // subindex 5 gives 34 12 05.
-            List<byte> OdReadRqst = new List<byte>();
-            OdReadRqst.Insert(0, (byte)(index & 0xff));
-            OdReadRqst.Insert(1, (byte)((index >> 8) & 0xff));
-            OdReadRqst.Insert(2, subIndex);
+            List<byte> odReadRqst = new List<byte>();
+            odReadRqst.Insert(0, (byte)(index & 0xff));
+            odReadRqst.Insert(1, (byte)((index >> 8) & 0xff));
+            odReadRqst.Insert(2, subIndex);
             _gadgetCommunication.SendRecvCommand(IQCommChannel.IOLink,
-                IQMasterCommand.ODReadRequest.GetValue<byte>(), OdReadRqst);
+                IQMasterCommand.ODReadRequest.GetValue<byte>(), odReadRqst);
         }
 
         private void StartODWrite(ushort index, byte subIndex, IList<byte> data)
@@ -1072,7 +1072,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
         protected IMasterPortConfiguration _portConfiguration;
 
         protected System.Timers.Timer _odTimeoutTimer;
-        protected System.Timers.Timer _pdOutCnrtlTimeoutTimer;
+        protected System.Timers.Timer _pdOutControlTimeoutTimer;
         protected System.Timers.Timer _setOperModeTimeoutTimer;
         protected System.Timers.Timer _setPdOutTimeoutTimer;
         protected System.Timers.Timer _statusTimer;
