@@ -35,7 +35,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             {
                 _gadgetCommunication
                     .WriteIQParameter<byte>(IQInterfaceParamValues.IQParIQIOperMode,
-                                        (byte)1, false);
+                                        (byte)IQGadgetOperatingMode.IOLMaster, false);
                 _gadgetCommunication.CurrentMode = IQGadgetOperatingMode.IOLMaster;
             }
 
@@ -306,7 +306,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
             }
 
             ExceptionalVerify.NullArgument(newPDIn,
-                string.Format("GetStatus: process data input list is null"));
+                "GetStatus: process data input list is null");
 
             //Sends request
             IList<byte> recvData = _gadgetCommunication.SendRecvCommand(IQCommChannel.IOLink,
@@ -464,7 +464,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
         {
             ActiveLogger.Debug(ModuleName.IQMaster,
                 $"SwitchIOLPowerImpl: value={isOn}");
-            IList<byte> deviceCntrl = _gadgetCommunication.SendRecvCommand(IQCommChannel.IQInterface, (byte)127,
+            IList<byte> deviceCntrl = _gadgetCommunication.SendRecvCommand(IQCommChannel.IQInterface, 127,
                 new List<byte>()
                   {
                     2,2,0xff
@@ -476,7 +476,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
                     : (byte)(deviceCntrl[0] & ~0x80);
             // The read-modify-write uses the same command and address with a leading 1 where the
             // read used 2, followed by the updated control byte.
-            _gadgetCommunication.SendRecvCommand(IQCommChannel.IQInterface, (byte)127,
+            _gadgetCommunication.SendRecvCommand(IQCommChannel.IQInterface, 127,
                 new List<byte>()
                   {
                     1,2,0xff, 
@@ -559,7 +559,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
         private void EventHandler(IOLEvent iolEvent)
         {
             // intercept the IO-Link communication down event
-            if (iolEvent.Code == 0xFF22)
+            if (iolEvent.Code == IOLEventCodes.Comlost)
             {
                 if (_isSetOperMode) // cancell mode setting
                 {
@@ -988,13 +988,13 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
 
         protected virtual bool ReadDevicePower()
         {
-            IList<byte> deviceCntrl = _gadgetCommunication.SendRecvCommand(IQCommChannel.IQInterface, (byte)127,
+            IList<byte> deviceCntrl = _gadgetCommunication.SendRecvCommand(IQCommChannel.IQInterface, 127,
                 new List<byte>()
                   {
                     2,2,0xff
                   });
             // Bit 7 of the first returned byte means the device is powered.
-            return (deviceCntrl[0] & 0x80) == 0x80 ? true : false;
+            return (deviceCntrl[0] & 0x80) == 0x80;
         }
 
         private void readMasterVersion()
