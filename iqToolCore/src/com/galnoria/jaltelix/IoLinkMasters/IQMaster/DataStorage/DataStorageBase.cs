@@ -27,7 +27,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.DataStorage
         public DataStorageBase(GadgetCommunication gadgetCommunication)
         {
             _gadgetCommunication = gadgetCommunication;
-            readCurrectState();
+            readCurrentState();
         }
 
         #endregion
@@ -65,7 +65,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.DataStorage
                     break;
                 case DataStorageIoLinkStates.Backup:
                     _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParDSActivState, (byte)(IOLDSActivationState.Active), false);
-                    // 255 enables and 0 disables. readCurrectState treats only exactly 255 as
+                    // 255 enables and 0 disables. readCurrentState treats only exactly 255 as
                     // enabled.
                     _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParDSUploadEnable, (byte)(255), false);
                     _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParDSDownloadEnable, (byte)(0), false);
@@ -112,19 +112,19 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.DataStorage
         /// <summary>
         /// Is used for reading state.
         /// </summary>
-        private void readCurrectState()
+        private void readCurrentState()
         {
             // Runs from the constructor, so an activation value that is not handled here makes
             // construction throw.
-            IOLDSActivationState isEnable = (IOLDSActivationState)_gadgetCommunication.ReadIQParameter<Byte>(IQInterfaceParamValues.IQParDSActivState, false);
+            IOLDSActivationState activationState = (IOLDSActivationState)_gadgetCommunication.ReadIQParameter<Byte>(IQInterfaceParamValues.IQParDSActivState, false);
 
             Byte upload = _gadgetCommunication.ReadIQParameter<Byte>(IQInterfaceParamValues.IQParDSUploadEnable, false);
             Byte download = _gadgetCommunication.ReadIQParameter<Byte>(IQInterfaceParamValues.IQParDSDownloadEnable, false);
-            bool isUpload = upload == 255 ? true : false;
-            bool isDownload = download == 255 ? true : false;
-            ActiveLogger.Debug(_currentModule, string.Format("Data storage state. state:{0}, upload={1}, download={2}", isEnable, isUpload, isDownload));
+            bool isUpload = upload == 255;
+            bool isDownload = download == 255;
+            ActiveLogger.Debug(_currentModule, string.Format("Data storage state. state:{0}, upload={1}, download={2}", activationState, isUpload, isDownload));
 
-            switch (isEnable)
+            switch (activationState)
             {
                 case IOLDSActivationState.Inactive:
                 case IOLDSActivationState.Clear:
@@ -159,7 +159,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.DataStorage
                     }
                     break;
                 default:
-                    throw new Exception(String.Format("Invalid Data Storage mode : {0}", isEnable));
+                    throw new Exception(String.Format("Invalid Data Storage mode : {0}", activationState));
             }
         }
 
@@ -167,7 +167,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.DataStorage
 
         public object Clone()
         {
-            return (DataStorageBase)this.MemberwiseClone();
+            return this.MemberwiseClone();
         }
     }
 }

@@ -146,7 +146,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.PortConfiguration
         /// </summary>
         public object Clone()
         {
-            return (MasterPortConfigurationBase)this.MemberwiseClone();
+            return this.MemberwiseClone();
         }
 
         public override string ToString()
