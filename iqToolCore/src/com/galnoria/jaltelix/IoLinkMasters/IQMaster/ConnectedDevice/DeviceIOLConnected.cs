@@ -63,7 +63,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.ConnectedDevice
             {
                 // Only three bytes of the value are sent, reversed to match the order the getter
                 // expects back.
-                _gadgetCommunication.WriteIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParDeviceID), value.AsByteList().GetRange(0, 3).Reverse().ToList());
+                _gadgetCommunication.WriteIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParDeviceID), value.AsByteList().GetRange(0, IOLDevIdentByteLength.DeviceID).Reverse().ToList());
             }
         }
 
@@ -155,7 +155,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.ConnectedDevice
                 // The first byte is the unit flag and the second the length. A set flag with a
                 // length of 2 gives "2 Byte".
                 IQGadgetBoolean pdInByteUnit = new IQGadgetBoolean(response[0]);
-                return new PDLength(response[1], (PDLength.PDLengthUnit)((bool)pdInByteUnit ? 1 : 0));
+                return new PDLength(response[1], (bool)pdInByteUnit ? PDLength.PDLengthUnit.Byte : PDLength.PDLengthUnit.Bit);
             }
         }
 
@@ -164,8 +164,8 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster.ConnectedDevice
             get
             {
                 var response = _gadgetCommunication.ReadIQParameter(new IQIOLParameter(IQInterfaceParamValues.IQParPDOutLength));
-                IQGadgetBoolean pdInByteUnit = new IQGadgetBoolean(response[0]);
-                return new PDLength(response[1], (PDLength.PDLengthUnit)((bool)pdInByteUnit ? 1 : 0));
+                IQGadgetBoolean pdOutByteUnit = new IQGadgetBoolean(response[0]);
+                return new PDLength(response[1], (bool)pdOutByteUnit ? PDLength.PDLengthUnit.Byte : PDLength.PDLengthUnit.Bit);
             }
         }
 
