@@ -10,9 +10,9 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
     /// Delegates shared by master port implementations. The state handler gets both modes so
     /// listeners can react to a change without storing the old one.
     /// </summary>
-    public delegate void IOLMstEventHandler(IOLEvent Event);
+    public delegate void IOLMstEventHandler(IOLEvent iolEvent);
 
-    public delegate void IOLMstODReadRspHandler(IList<byte> ODReadResult);
+    public delegate void IOLMstODReadRspHandler(IList<byte> odReadResult);
 
     public delegate void IOLMstStateChangedHandler(PortOperatingModeIOL oldState, PortOperatingModeIOL newState);
 
