@@ -57,7 +57,7 @@ namespace com.galnoria.jaltelix.IoLinkMasters.IQMaster
         {
             // The power parameter takes one byte, 1 for on and 0 for off.
             var isonList = new List<byte>();
-            isonList.Add(isOn == true ? (byte)1 : (byte)0);
+            isonList.Add(isOn ? (byte)1 : (byte)0);
             _gadgetCommunication.WriteIQParameter(IQInterfaceParamValues.IQParIOLPower, isonList, false);
             IsDevicePowered = ReadDevicePower();
         }
