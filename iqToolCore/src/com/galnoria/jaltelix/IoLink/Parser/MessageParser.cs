@@ -54,10 +54,10 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                 return false;
             if (message.MasterMessage.DataBytes.Count < 2 || message.DeviceMessage.DataBytes.Count < 1)
                 return false;
-            if (CheckMessageLength(message, modePars, out int ODLength, out int PDOutLength, out int PDInLength))
+            if (CheckMessageLength(message, modePars, out int odLength, out int pdOutLength, out int pdInLength))
             {
-                ExtractPDbytes(message, modePars, PDOutLength, PDInLength);
-                ExtractODbytes(message, ODLength);
+                ExtractPDbytes(message, modePars, pdOutLength, pdInLength);
+                ExtractODbytes(message, odLength);
             }
             ParseMessageType(message);
             return !message.IsError;
@@ -137,71 +137,71 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         /// <summary>
         /// Gives the checked lengths, which are the ones extraction takes.
         /// </summary>
-        private bool CheckMessageLength(TraceMessage message, TraceModeParameters modePars, out int ODLength, out int PDOutLength, out int PDInLength)
+        private bool CheckMessageLength(TraceMessage message, TraceModeParameters modePars, out int odLength, out int pdOutLength, out int pdInLength)
         {
-            List<byte> m = message.MasterMessage.DataBytes;
-            List<byte> d = message.DeviceMessage.DataBytes;
-            ODLength = PDOutLength = PDInLength = 0;
+            List<byte> masterBytes = message.MasterMessage.DataBytes;
+            List<byte> deviceBytes = message.DeviceMessage.DataBytes;
+            odLength = pdOutLength = pdInLength = 0;
 
             if (modePars.ODLength == -1 || modePars.PDInLength == -1 || modePars.PDOutLength == -1)
                 return false;
 
             // Process-channel (interleave) cycles carry no OD. In interleave mode a cycle carries
             // PD only on the process channel and only in its own direction.
-            ODLength = message.ch == MessageChannel.PD ? 0 : modePars.ODLength;
-            PDOutLength = modePars.IsInterleave &&
+            odLength = message.ch == MessageChannel.PD ? 0 : modePars.ODLength;
+            pdOutLength = modePars.IsInterleave &&
                           !(message.ch == MessageChannel.PD && message.dir == MessageDirection.Write) ? 0 :
                           modePars.PDOutLength;
-            PDInLength = modePars.IsInterleave &&
+            pdInLength = modePars.IsInterleave &&
                          !(message.ch == MessageChannel.PD && message.dir == MessageDirection.Read) ? 0 :
                          modePars.PDInLength;
 
             switch (modePars.Name)
             {
                 case IOLinkMode.Startup:
-                    PDOutLength = 0;
-                    PDInLength = 0;
+                    pdOutLength = 0;
+                    pdInLength = 0;
                     break;
                 case IOLinkMode.Preoperate:
                     // A positive configured override replaces the mode's OD length. For PD
                     // lengths, 0 is a valid override.
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthPreoper > 0)
-                        ODLength = (int)com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthPreoper;
-                    PDOutLength = 0;
-                    PDInLength = 0;
+                        odLength = (int)com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthPreoper;
+                    pdOutLength = 0;
+                    pdInLength = 0;
                     break;
                 case IOLinkMode.Operate:
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthOper > 0)
-                        ODLength = (int)com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthOper;
+                        odLength = (int)com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.ODLengthOper;
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDInLength >= 0)
-                        PDInLength = com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDInLength;
+                        pdInLength = com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDInLength;
                     if (com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDOutLength >= 0)
-                        PDOutLength = com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDOutLength;
+                        pdOutLength = com.galnoria.jaltelix.Core.Initializator.SystemConfig.MonitorParserConfiguration.PDOutLength;
                     break;
             }
 
             // Master frame = 2 header bytes + PD out (+ OD when writing). Device frame = PD in (+
             // OD when reading) + 1 status byte. For example, OD 2, PDout 1, write gives 5 master
             // bytes.
-            int mCompLength = 2 + PDOutLength;//master composit bytes
+            int mCompLength = 2 + pdOutLength;//master composit bytes
 
             int dCompLength =
-                            1 + PDInLength; //device composit bytes
+                            1 + pdInLength; //device composit bytes
             if (MessageDirection.Write == message.dir)
-                mCompLength += ODLength;
+                mCompLength += odLength;
             else
-                dCompLength += ODLength;
+                dCompLength += odLength;
 
             bool isCorrect = true;
 
-            if (m.Count != mCompLength)
+            if (masterBytes.Count != mCompLength)
             {
                 message.Errors.Add(String.Format("Wrong length of master message. Expected: {0}.", mCompLength));
                 isCorrect = false;
             }
 
 
-            if (d.Count != dCompLength)
+            if (deviceBytes.Count != dCompLength)
             {
                 message.Errors.Add(String.Format("Wrong length of device message response. Expected: {0}.", dCompLength));
                 isCorrect = false;
@@ -211,50 +211,50 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             return isCorrect;
         }
 
-        private void ExtractPDbytes(TraceMessage message, TraceModeParameters modePars, int PDOutLength, int PDInLength)
+        private void ExtractPDbytes(TraceMessage message, TraceModeParameters modePars, int pdOutLength, int pdInLength)
         {
-            List<byte> m = message.MasterMessage.DataBytes;
-            List<byte> d = message.DeviceMessage.DataBytes;
+            List<byte> masterBytes = message.MasterMessage.DataBytes;
+            List<byte> deviceBytes = message.DeviceMessage.DataBytes;
             if (modePars.IsInterleave && message.ch != MessageChannel.PD)
                 return;
 
             if (!modePars.IsInterleave || message.dir == MessageDirection.Write)
             {
-                if (PDOutLength != 0)
+                if (pdOutLength != 0)
                 {
                     message.PDOut = new List<byte>();
-                    message.PDOut.AddRange(m.GetRange(2, PDOutLength));
+                    message.PDOut.AddRange(masterBytes.GetRange(2, pdOutLength));
                 }
             }
 
             if (!modePars.IsInterleave || message.dir == MessageDirection.Read)
             {
-                if (PDInLength != 0)
+                if (pdInLength != 0)
                 {
                     message.PDIn = new List<byte>();
                     // PD in sits just before the trailing status/checksum byte. For example, with
                     // 6 device bytes and PDIn 2, bytes 3..4 are taken.
-                    message.PDIn.AddRange(d.GetRange(d.Count - PDInLength - 1, PDInLength));
+                    message.PDIn.AddRange(deviceBytes.GetRange(deviceBytes.Count - pdInLength - 1, pdInLength));
                 }
             }
         }
 
-        private void ExtractODbytes(TraceMessage message, int ODLength)
+        private void ExtractODbytes(TraceMessage message, int odLength)
         {
-            List<byte> m = message.MasterMessage.DataBytes;
-            List<byte> d = message.DeviceMessage.DataBytes;
+            List<byte> masterBytes = message.MasterMessage.DataBytes;
+            List<byte> deviceBytes = message.DeviceMessage.DataBytes;
             if (message.ch == MessageChannel.PD)
                 return;
             if (message.dir == MessageDirection.Write)
             {
                 message.OD = new List<byte>();
                 // Write OD is at the master frame tail, read OD at the device frame head.
-                message.OD.AddRange(m.GetRange(m.Count - ODLength, ODLength));
+                message.OD.AddRange(masterBytes.GetRange(masterBytes.Count - odLength, odLength));
             }
             else
             {
                 message.OD = new List<byte>();
-                message.OD.AddRange(d.GetRange(0, ODLength));
+                message.OD.AddRange(deviceBytes.GetRange(0, odLength));
             }
         }
 
