@@ -33,17 +33,17 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 				idleCounter++;
 			// Short-circuit: when the interleave check fires it already sets the sequence type, so
 			// the plain sequence-type update is skipped.
-			var a = CheckInterleave(message) || UpdateMseqTypeFromMessage(message);
-			var c = UpdateModeParametersUsingDirectPage(message, directPage);
-			var d = InferFromMessage(message);
+			var isInterleaveOrMseqTypeUpdated = CheckInterleave(message) || UpdateMseqTypeFromMessage(message);
+			var isUpdatedFromDirectPage = UpdateModeParametersUsingDirectPage(message, directPage);
+			var isInferredFromMessage = InferFromMessage(message);
 			// Non-short-circuit OR keeps all three results, but an error raised during inference
 			// still makes the call report no update.
-			var r = (a | c | d) && !message.IsError;
+			var isUpdated = (isInterleaveOrMseqTypeUpdated | isUpdatedFromDirectPage | isInferredFromMessage) && !message.IsError;
 			// Recorded after inference so InferODlengthFromPrevMessage compares with the message
 			// before this one.
 			prevMessage = message;
 			modePars.IsCompletelyDefined = isModeCompletelyDefined();
-			return r;
+			return isUpdated;
 		}
 
 		private bool CheckInterleave(TraceMessage message)
@@ -218,11 +218,11 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 					}
 					// All four inferences always run, so each can fill in what the earlier ones
 					// left.
-					var a = InferPDlengthsFromRWDirection(message);
-					var b = InferPDlengthsFromODLength(message);
-					var c = InferODlengthFromPDLength(message);
-					var d = InferODlengthFromPrevMessage(message);
-					return isUpdated | a | b | c | d;
+					var isPDFromDirection = InferPDlengthsFromRWDirection(message);
+					var isPDFromODLength = InferPDlengthsFromODLength(message);
+					var isODFromPDLength = InferODlengthFromPDLength(message);
+					var isODFromPrevMessage = InferODlengthFromPrevMessage(message);
+					return isUpdated | isPDFromDirection | isPDFromODLength | isODFromPDLength | isODFromPrevMessage;
 			}
 			return isUpdated;
 		}

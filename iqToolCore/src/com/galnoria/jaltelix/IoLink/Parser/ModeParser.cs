@@ -62,10 +62,10 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 			bool isFallback = prevMessage.command == IOLinkCommand.Fallback;
 			// A return to type 0 from any other type is taken as a fresh startup.
 			bool isType0AfterType12 = message.mseqType == MSeqType.Type0 && prevMessage.mseqType != MSeqType.Type0;
-			var r = isNewCommunication || isFallback || isType0AfterType12;
-			message.startOfNewCommunication = r;
+			var isStartOfNewCommunication = isNewCommunication || isFallback || isType0AfterType12;
+			message.startOfNewCommunication = isStartOfNewCommunication;
 			prevMessage = message;
-			if (r && modePars.Name != IOLinkMode.Startup)
+			if (isStartOfNewCommunication && modePars.Name != IOLinkMode.Startup)
 			{
 				message.mode = IOLinkMode.Startup;
 				return switchToNewMode(IOLinkMode.Startup);
