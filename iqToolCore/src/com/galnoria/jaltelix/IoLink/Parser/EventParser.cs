@@ -133,20 +133,20 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             // bytes that start at 3*i+1. For example event 2 uses addresses 7, 8 and 9.
             for (int i = 0; i < 6; i++)
             {
-                bool evr = ((eStatCode >> i) & 1) == 1;
-                int b_counter = (i * 3) + 1;
+                bool isEventActivated = ((eStatCode >> i) & 1) == 1;
+                int byteAddress = (i * 3) + 1;
                 //если событие вызвано
-                if (evr)
+                if (isEventActivated)
                 {
                     // An event is added only when all three of its bytes were actually read; stale
                     // bytes from the buffer are never used.
-                    if (EBufAddrMask[b_counter] && EBufAddrMask[b_counter + 1] && EBufAddrMask[b_counter + 2])
+                    if (EBufAddrMask[byteAddress] && EBufAddrMask[byteAddress + 1] && EBufAddrMask[byteAddress + 2])
                     {
-                        TraceEvent Event = new TraceEvent();
-                        ParseEvent(Event, EventBuffer.EBuffer[b_counter], EventBuffer.EBuffer[b_counter + 1],
-                            EventBuffer.EBuffer[b_counter + 2]);
+                        TraceEvent traceEvent = new TraceEvent();
+                        ParseEvent(traceEvent, EventBuffer.EBuffer[byteAddress], EventBuffer.EBuffer[byteAddress + 1],
+                            EventBuffer.EBuffer[byteAddress + 2]);
 
-                        EventBuffer.events.Add(Event);
+                        EventBuffer.events.Add(traceEvent);
                     }
                     else
                     {
@@ -159,22 +159,22 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         /// <summary>
         /// Извлечение событий непосредственно
         /// </summary>
-        /// <param name="Event">объект события</param>
-        /// <param name="_qualifier">квалификатор события</param>
+        /// <param name="traceEvent">объект события</param>
+        /// <param name="qualifier">квалификатор события</param>
         /// <param name="codeHi">старшая часть кода события</param>
         /// <param name="codeLo">младшая часть кода события</param>
-        public void ParseEvent(TraceEvent Event, byte _qualifier, byte codeHi, byte codeLo)
+        public void ParseEvent(TraceEvent traceEvent, byte qualifier, byte codeHi, byte codeLo)
         {
-            Event.qualifier = _qualifier;
+            traceEvent.qualifier = qualifier;
             // The qualifier is split by mask without shifting: bits 0..2 are the instance, bit 3
             // the source, bits 4..5 the type and bits 6..7 the mode. The enum values therefore
             // have to equal the masked bit values.
-            Event.Instance = (EventInstance)(Event.qualifier & 7);
-            Event.Source = (EventSource)(Event.qualifier & 8);
-            Event.Type = (EventType)(Event.qualifier & 48);
-            Event.Mode = (EventMode)(Event.qualifier & 192);
+            traceEvent.Instance = (EventInstance)(traceEvent.qualifier & 7);
+            traceEvent.Source = (EventSource)(traceEvent.qualifier & 8);
+            traceEvent.Type = (EventType)(traceEvent.qualifier & 48);
+            traceEvent.Mode = (EventMode)(traceEvent.qualifier & 192);
             // Big-endian code: codeHi 0x18 with codeLo 0x00 gives 6144.
-            Event.code = codeHi * 256 + codeLo;
+            traceEvent.code = codeHi * 256 + codeLo;
         }
 
         /// <summary>
@@ -190,13 +190,13 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 
                 if (((eStatCode >> i) & 1) == 1)
                 {
-                    TraceEvent Event = new TraceEvent();
-                    EventBuffer.events.Add(Event);
-                    Event.Source = EventSource.DeviceRemote;
-                    Event.Instance = EventInstance.Application;
-                    Event.Mode = EventMode.SingleShot;
+                    TraceEvent traceEvent = new TraceEvent();
+                    EventBuffer.events.Add(traceEvent);
+                    traceEvent.Source = EventSource.DeviceRemote;
+                    traceEvent.Instance = EventInstance.Application;
+                    traceEvent.Mode = EventMode.SingleShot;
 
-                    SetNotDetailedEventPars(i, Event);
+                    SetNotDetailedEventPars(i, traceEvent);
                 }
             }
         }
@@ -204,31 +204,31 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         /// <summary>
         /// Установка параметров для недетального событий
         /// </summary>
-        /// <param name="num">Номер события</param>
-        /// <param name="Event">Объект события</param>
-        private void SetNotDetailedEventPars(int num, TraceEvent Event)
+        /// <param name="eventNumber">Номер события</param>
+        /// <param name="traceEvent">Объект события</param>
+        private void SetNotDetailedEventPars(int eventNumber, TraceEvent traceEvent)
         {
-            switch (num)
+            switch (eventNumber)
             {
                 case 0:
-                    Event.code = 65408;
-                    Event.Type = EventType.Notification;
+                    traceEvent.code = 65408;
+                    traceEvent.Type = EventType.Notification;
                     break;
                 case 1:
-                    Event.code = 65408;
-                    Event.Type = EventType.Warning;
+                    traceEvent.code = 65408;
+                    traceEvent.Type = EventType.Warning;
                     break;
                 case 2:
-                    Event.code = 25376;
-                    Event.Type = EventType.Error;
+                    traceEvent.code = 25376;
+                    traceEvent.Type = EventType.Error;
                     break;
                 case 3:
-                    Event.code = 65408;
-                    Event.Type = EventType.Error;
+                    traceEvent.code = 65408;
+                    traceEvent.Type = EventType.Error;
                     break;
                 case 4:
-                    Event.code = 65296;
-                    Event.Type = EventType.Error;
+                    traceEvent.code = 65296;
+                    traceEvent.Type = EventType.Error;
                     break;
             }
         }
