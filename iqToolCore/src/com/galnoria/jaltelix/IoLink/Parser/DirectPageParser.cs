@@ -116,20 +116,20 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                 switch ((DirectPageParameter)message.addressCtrl)
                 {
                     case DirectPageParameter.MasterCycleTime:
-                        double ct = ParseCycleTime(val, message);
+                        double cycleTime = ParseCycleTime(val, message);
 
                         // The first master cycle time seen is kept; later reads are only compared,
                         // and a mismatch is logged on the message without replacing the stored
                         // value.
                         if (DirectPage.MasterCycleTime == -1)
                         {
-                            DirectPage.MasterCycleTime = ct;
+                            DirectPage.MasterCycleTime = cycleTime;
                         }
                         else
                         {
-                            if (DirectPage.MasterCycleTime != ct)
+                            if (DirectPage.MasterCycleTime != cycleTime)
                             {
-                                message.Errors.Add("Current master cycle " + ct + " differs from read or written before one: " + DirectPage.MasterCycleTime);
+                                message.Errors.Add("Current master cycle " + cycleTime + " differs from read or written before one: " + DirectPage.MasterCycleTime);
                             }
 
                         }
@@ -181,28 +181,28 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         /// <returns>время цикла в мс</returns>
         private double ParseCycleTime(byte bVal, WithError withError)
         {
-            double ret = -1;
+            double cycleTime = -1;
 
             // Bits 7..6 select the time base and bits 5..0 the multiplier, so time base 3 is the
             // only one rejected outright.
             byte timeBase = (byte)((bVal & 0xC0) >> 6);
-            byte multipl = (byte)(bVal & 0x3F);
+            byte multiplier = (byte)(bVal & 0x3F);
 
             switch (timeBase)
             {
                 case 0:
                     // Base 0 is in 0.1 ms steps: multiplier 4 gives 0.4 ms and 63 gives 6.3 ms.
-                    ret = multipl / 10.0;
+                    cycleTime = multiplier / 10.0;
                     break;
                 case 1:
                     // Base 1 is 6.4 ms plus 0.4 ms steps: multiplier 0 gives 6.4 ms and 63 gives
                     // 31.6 ms.
-                    ret = ((multipl * 4) + 64) / 10.0;
+                    cycleTime = ((multiplier * 4) + 64) / 10.0;
                     break;
                 case 2:
                     // Base 2 is 32 ms plus 1.6 ms steps: multiplier 63 gives 132.8 ms, the upper
                     // bound checked below.
-                    ret = ((multipl * 16) + 320) / 10.0;
+                    cycleTime = ((multiplier * 16) + 320) / 10.0;
                     break;
                 default:
                     withError.Errors.Add("Time base 3 is reserved for cycle time");
@@ -211,19 +211,19 @@ namespace com.galnoria.jaltelix.IoLink.Parser
 
             // Zero is let through, so a byte of 0x00 gives 0 ms; only values from 0.1 to 0.3 ms
             // are rejected.
-            if (ret != 0 && ret < 0.4)
+            if (cycleTime != 0 && cycleTime < 0.4)
             {
                 withError.Errors.Add("Cycle time can not be less than 0,4 ms");
                 return -1;
             }
 
-            if (ret > 132.8)
+            if (cycleTime > 132.8)
             {
                 withError.Errors.Add("Cycle time can not be greater than 132,8 ms");
                 return -1;
             }
             // On every rejection -1 is returned, which callers treat as "not yet defined".
-            return ret;
+            return cycleTime;
         }
 
         /// <summary>
@@ -235,8 +235,8 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             // Bit 0 is ISDU support, bits 3..1 the operate code and bits 5..4 the preoperate code.
             // For example 0x23 gives ISDU on, operate code 1 and preoperate code 2.
             DirectPage.isduSupport = val & 1;
-            DirectPage.MSeqCodePreoper = (byte)((val >> 4) & 3);
-            DirectPage.MSeqCodeOper = (byte)((val >> 1) & 7);
+            DirectPage.MSeqCodePreoper = (val >> 4) & 3;
+            DirectPage.MSeqCodeOper = (val >> 1) & 7;
             // Revision 1.0 pages get no preoperate decoding here, so their preoperate fields stay
             // as they were.
             if (DirectPage.RevisionID != "1.0")
@@ -465,9 +465,9 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         {
             // Interleave needs more than 2 bytes of process data in either direction, on revision
             // 1.0 or with an operate type of Type0.
-            bool isHigerThan2Length = (DirectPage.IsPDInByteLen && DirectPage.PDInLenOper > 2) ||
+            bool isHigherThan2Length = (DirectPage.IsPDInByteLen && DirectPage.PDInLenOper > 2) ||
                 (DirectPage.IsPDOutByteLen && DirectPage.PDOutLenOper > 2);
-            DirectPage.IsInterleave = isHigerThan2Length && (DirectPage.RevisionID == "1.0" || DirectPage.MSeqTypeOper == MSeqType.Type0);
+            DirectPage.IsInterleave = isHigherThan2Length && (DirectPage.RevisionID == "1.0" || DirectPage.MSeqTypeOper == MSeqType.Type0);
             if (DirectPage.IsInterleave)
             {
                 setInterleaveModeParameters();
