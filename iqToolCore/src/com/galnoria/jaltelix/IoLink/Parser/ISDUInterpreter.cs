@@ -194,15 +194,15 @@ namespace com.galnoria.jaltelix.IoLink.Parser
             String interpr = "";
             String rspInterpr = "";
             // A subindex without a name (0 or above 5) is shown as a plain ISDU.
-            string ssi;
-            if (!DS_SubindexNames.TryGetValue((DS_Subindex)isdu.subIndex, out ssi))
+            string subindexName;
+            if (!DS_SubindexNames.TryGetValue((DS_Subindex)isdu.subIndex, out subindexName))
             {
                 InterpretAsDefaultISDU(isdu);
                 return;
             }
 
             _Header = "DS " + isdu.ReqType + " " +
-                ssi +
+                subindexName +
                 (isdu.ErrorCode != null ? " error " + isdu.ErrorCode : "");
 
             switch ((DS_Subindex)isdu.subIndex)
@@ -214,15 +214,15 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                     break;
 
                 case DS_Subindex.StateProperty:
-                    DS_StateProperty sp = new DS_StateProperty(isdu.RspBytes[1]);
-                    rspInterpr = "Data Storage state: " + sp.State + "\n" +
-                        "Upload Request: " + sp.UploadFlag;
+                    DS_StateProperty stateProperty = new DS_StateProperty(isdu.RspBytes[1]);
+                    rspInterpr = "Data Storage state: " + stateProperty.State + "\n" +
+                        "Upload Request: " + stateProperty.UploadFlag;
                     break;
             }
 
             _ToolTip = "Data Storage request\n" +
                 "Type: " + isdu.ReqType + "\n" +
-                "Subindex: " + isdu.SubIndex + " (" + ssi + ")\n" +
+                "Subindex: " + isdu.SubIndex + " (" + subindexName + ")\n" +
                 "Master service: " + isdu.MstSrv + "\n" +
                 "Master request: " + isdu.MasterRequest + " (length " + isdu.ReqLength + ")\n" +
                 (interpr.Length > 0 ? "Request interpretation:\n" + interpr + "\n" : "") +
