@@ -57,9 +57,9 @@ namespace com.galnoria.jaltelix.IoLink.Parser
         /// </summary>
         private void filterWakeUpAsByteFE(List<byte> data)
         {
-            foreach (byte[] array in wrongRecognisedMasterMessages)
+            foreach (byte[] wrongMessage in wrongRecognisedMasterMessages)
             {
-                if (data.SequenceEqual(array))
+                if (data.SequenceEqual(wrongMessage))
                 {
                     data.RemoveAt(0);
                 }
@@ -77,13 +77,13 @@ namespace com.galnoria.jaltelix.IoLink.Parser
                 throw new ArgumentOutOfRangeException(
                     $"Invalid argument. Array data must be more or equal {RawMessageTimeSize}, but {bytes.Count}");
             }
-            byte[] temp = new byte[8];
+            byte[] ticksBytes = new byte[8];
             for (uint j = 0;j< RawMessageTimeSize; ++j)
             {
-                temp[j] = bytes[(int)(RawMessageTimeSize - j - 1)];
+                ticksBytes[j] = bytes[(int)(RawMessageTimeSize - j - 1)];
             }
 
-            return (ulong)(BitConverter.ToUInt64(temp, 0) * RawMessageTimeStep);
+            return (ulong)(BitConverter.ToUInt64(ticksBytes, 0) * RawMessageTimeStep);
         }
 
         private const int RawMessageHeaderSize = 7;
