@@ -43,8 +43,7 @@ namespace com.galnoria.jaltelix.ProductionLib
             {
                 using (StreamReader reader = new StreamReader(stream))
                 {
-                    string keydata = reader.ReadToEnd();
-                    keyData = string.Join("\n", keydata);
+                    keyData = string.Join("\n", reader.ReadToEnd());
                 }
             }
             // This catches a resource that exists but is empty, since callers parse this text as a
