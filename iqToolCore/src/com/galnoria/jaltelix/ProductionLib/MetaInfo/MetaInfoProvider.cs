@@ -54,12 +54,12 @@ namespace com.galnoria.jaltelix.ProductionLib.MetaInfo
         }
 
         /// <summary>
-        /// _Key must hold at least KeyLength bytes, because Init reads key[0..255].
+        /// key must hold at least KeyLength bytes, because Init reads key[0..255].
         /// </summary>
-        public IQRC4Encoder(byte[] _Key, byte _X, byte _Y)
+        public IQRC4Encoder(byte[] key, byte x, byte y)
         {
-            key = _Key;
-            this.Init(_X, _Y);
+            this.key = key;
+            this.Init(x, y);
         }
 
         /// <summary>
@@ -70,33 +70,33 @@ namespace com.galnoria.jaltelix.ProductionLib.MetaInfo
         public IQRC4Encoder(string fromString)
         {
             char[] separator = ", ".ToCharArray();
-            int stringNum = 0;
-            int arrayHexNum = 1;
+            int keyIndex = 0;
+            int lineIndex = 1;
             string[] hexStrings;
 
             string[] split = fromString.Split('\n');
 
             // Key lines end at the first line not starting with "0x", which is the "X, Y" header,
             // or once 256 bytes are read.
-            for (; arrayHexNum < split.Length; arrayHexNum++)
+            for (; lineIndex < split.Length; lineIndex++)
             {
-                if (!split[arrayHexNum].StartsWith("0x")) break;
-                if (stringNum >= KeyLength) break;
+                if (!split[lineIndex].StartsWith("0x")) break;
+                if (keyIndex >= KeyLength) break;
                 // Splitting on both ',' and ' ' leaves empty entries, which the "0x" check skips.
-                hexStrings = split[arrayHexNum].Split(separator);
+                hexStrings = split[lineIndex].Split(separator);
                 foreach (string hex in hexStrings)
                 {
                     if (hex.StartsWith("0x"))
                     {
-                        key[stringNum] = byte.Parse(hex.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber);
-                        stringNum++;
+                        key[keyIndex] = byte.Parse(hex.Replace("0x", ""), System.Globalization.NumberStyles.HexNumber);
+                        keyIndex++;
                     }
                 }
             }
 
             // This skips the "X, Y" header, so X and Y must be on the very next line.
-            arrayHexNum++;
-            hexStrings = split[arrayHexNum].Split(separator);
+            lineIndex++;
+            hexStrings = split[lineIndex].Split(separator);
             X = byte.Parse(hexStrings[0].Replace("0x", ""), System.Globalization.NumberStyles.HexNumber);
             // Y sits at index 2 because "0x1a, 0x2b" splits into "0x1a", "" and "0x2b".
             Y = byte.Parse(hexStrings[2].Replace("0x", ""), System.Globalization.NumberStyles.HexNumber);
@@ -180,9 +180,9 @@ namespace com.galnoria.jaltelix.ProductionLib.MetaInfo
         /// <summary>
         /// Initializes a new RC4 engine.
         /// </summary>
-        /// <param name="_X">variable associated with X index of encoding table</param>
-        /// <param name="_Y">variable associated with Y index of encoding table</param>
-        public void Init(byte _X, byte _Y)
+        /// <param name="x">variable associated with X index of encoding table</param>
+        /// <param name="y">variable associated with Y index of encoding table</param>
+        public void Init(byte x, byte y)
         {
             int index1;
             int index2;
@@ -194,8 +194,8 @@ namespace com.galnoria.jaltelix.ProductionLib.MetaInfo
                 state[i] = (byte)(i & 0xff);
             }
 
-            X = _X;
-            Y = _Y;
+            X = x;
+            Y = y;
 
             index1 = 0;
             index2 = 0;
@@ -234,7 +234,7 @@ namespace com.galnoria.jaltelix.ProductionLib.MetaInfo
 
                 xorIndex = (state[x] + state[y]) & 0xff;
 
-                buffer[index] ^= (byte)state[xorIndex];
+                buffer[index] ^= state[xorIndex];
             }
             X = x;
             Y = y;
@@ -263,12 +263,12 @@ namespace com.galnoria.jaltelix.ProductionLib.MetaInfo
         /// <summary>
         /// Write the Meta Information into the device memory
         /// </summary>
-        /// <param name="ch">the channel used to reach the device</param>
+        /// <param name="channel">the channel used to reach the device</param>
         /// <param name="gadgetID">the device type</param>
         /// <param name="identity">the device identity</param>
         /// <param name="productInfo">the Meta Information to be stored</param>
         /// <param name="bootloaderVersion">the bootloader version of the device</param>
-        public void WriteMetaInfo(IQCommChannel ch, IQGadgetID gadgetID, Iq2GadgetIdentity identity, IQProductInfo productInfo, IQVersion bootloaderVersion)
+        public void WriteMetaInfo(IQCommChannel channel, IQGadgetID gadgetID, Iq2GadgetIdentity identity, IQProductInfo productInfo, IQVersion bootloaderVersion)
         {
             // A zero serial number is rejected before any key is loaded or anything is flashed.
             if (productInfo.SerialNumberInt == 0)
@@ -280,7 +280,7 @@ namespace com.galnoria.jaltelix.ProductionLib.MetaInfo
             // argument. Any ID other than IQinterface or IQLink throws.
             string keyString = KeyFileManager.GetKeyFileData(_iqGadget.Identity.ID);
             FlashBlock metaBlock = PrepareMetaInfoBlock(keyString, productInfo);
-            _iqGadget.Bootloader.UpdateFirmwarePage(ch, gadgetID, identity, metaBlock, productInfo.HardwareVersion, productInfo.FirmwareVersion, bootloaderVersion);
+            _iqGadget.Bootloader.UpdateFirmwarePage(channel, gadgetID, identity, metaBlock, productInfo.HardwareVersion, productInfo.FirmwareVersion, bootloaderVersion);
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace com.galnoria.jaltelix.ProductionLib.MetaInfo
         private FlashBlock PrepareMetaInfoBlock(string keystring, IQProductInfo info)
         {
             IQRC4Encoder encoder = new IQRC4Encoder(keystring);
-            List<byte> ProductInfosBytes = info.ToBytes();
+            List<byte> productInfoBytes = info.ToBytes();
 
             List<byte> block_bytes = new List<byte>();
             // The block layout is the 256 key bytes, then X, then Y, then the product info
@@ -300,11 +300,11 @@ namespace com.galnoria.jaltelix.ProductionLib.MetaInfo
             block_bytes.AddRange(encoder.Key);
             block_bytes.Add(encoder.getX);
             block_bytes.Add(encoder.getY);
-            encoder.rc4(ProductInfosBytes);
-            block_bytes.AddRange(ProductInfosBytes);
+            encoder.rc4(productInfoBytes);
+            block_bytes.AddRange(productInfoBytes);
             // Padding is 766 - n zero bytes for n info bytes; for example, 40 info bytes get 726
             // zeros. More than 766 info bytes makes the size negative and the allocation throws.
-            block_bytes.AddRange(new byte[(MetaInfoSize - IQRC4Encoder.KeyLength - 2) - ProductInfosBytes.Count]);
+            block_bytes.AddRange(new byte[(MetaInfoSize - IQRC4Encoder.KeyLength - 2) - productInfoBytes.Count]);
 
             if (block_bytes.Count != MetaInfoSize)
             {
