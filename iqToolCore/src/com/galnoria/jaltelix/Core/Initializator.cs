@@ -18,7 +18,7 @@ namespace com.galnoria.jaltelix.Core
         /// Resolved once when the type loads. The file lives in the folder returned by
         /// GetAssemblyPath, not the working directory.
         /// </summary>
-        private static readonly string SystemConfigurationFullFilePath = Path.Combine (global::com.galnoria.jaltelix.Utils.Utils.GetAssemblyPath (), "SystemConfiguration.config");
+        private static readonly string SystemConfigurationFullFilePath = Path.Combine (global::com.galnoria.jaltelix.Utils.Utils.GetAssemblyPath (), SystemConfiguration.SystemConfigurationFilePath);
         private static ModuleName _currentModule = ModuleName.Initialization;
 
         /// <summary>
