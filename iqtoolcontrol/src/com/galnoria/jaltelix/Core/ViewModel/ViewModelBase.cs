@@ -69,7 +69,7 @@ namespace com.galnoria.jaltelix.Core.ViewModel
         /// <summary>
         /// Monitor firmware version string
         /// </summary>
-        public string MonitorFirmwareVersionStringString { get; private set; } = NotConnectedString;
+        public string MonitorFirmwareVersionString { get; private set; } = NotConnectedString;
 
         public bool IsConnected
         {
@@ -179,7 +179,7 @@ namespace com.galnoria.jaltelix.Core.ViewModel
 
             MasterStackVersionString = NotConnectedString;
 
-            MonitorFirmwareVersionStringString = NotConnectedString;
+            MonitorFirmwareVersionString = NotConnectedString;
 
             // Requests GUI update
             NotifyPropertyChanged ("");
