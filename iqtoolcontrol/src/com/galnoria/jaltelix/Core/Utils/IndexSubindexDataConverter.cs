@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Data;
@@ -43,13 +42,12 @@ namespace com.galnoria.jaltelix.Core.Utils
 
             // Consumers read the items by position, so the order index, subindex, data must stay
             // as it is.
-            IList array = new List<object>
+            return new List<object>
             {
                 index.UInt16Data,
                 subindex.ByteData,
                 data.HexArrData
             };
-            return array;
         }
 
         /// <summary>
@@ -96,12 +94,11 @@ namespace com.galnoria.jaltelix.Core.Utils
             ExceptionalVerify.True (subindex.IsTypeToGet (IOLDataType.uint8), "IndexSubindexMultiConverter wrong subindex type");
 
             // Consumers read the items by position, so index must stay first and subindex second.
-            IList array = new List<object>
+            return new List<object>
             {
                 index.UInt16Data,
                 subindex.ByteData
             };
-            return array;
         }
 
         /// <summary>
